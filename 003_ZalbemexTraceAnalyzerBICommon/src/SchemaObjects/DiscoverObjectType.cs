@@ -1,0 +1,9 @@
+namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
+{
+  public enum DiscoverObjectType
+  {
+    Cube,
+    Dimension,
+    ServerProperties
+  }
+}

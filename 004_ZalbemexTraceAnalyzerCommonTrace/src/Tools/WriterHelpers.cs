@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Data.SqlClient;
+using System.Data;
+using System.Reflection;
+using Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema;
+
+namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
+{
+    public class WriterHelpers
+    {   
+
+        #region SqlServer 2000
+        /// <summary>
+        /// Builds an adapter whose InsertCommand writes rows of dataTableForInsert into the
+        /// connection's table. Every listed name except RowNumber must exist in schema.Columns.
+        /// RowNumber is left out of both the command and the table.
+        /// </summary>
+        public static SqlDataAdapter CreateTraceDataAdapter(DbTools.Common.RecentConnection connection, ITraceSchema schema, List<string> columns, out DataTable dataTableForInsert)
+        {
+
+            SqlDataAdapter dataAdapter = new SqlDataAdapter();
+            //Now generate suitable insert command
+            dataAdapter.InsertCommand = new SqlCommand();
+            // The connection is created but not opened. The adapter opens and closes it on Update
+            // when it is closed.
+            dataAdapter.InsertCommand.Connection = new SqlConnection(DbTools.Plugin.SqlClientTools.Server.GetConnectionString(connection));
+
+            dataTableForInsert = new DataTable();
+
+            
+            StringBuilder sbCommandText = new StringBuilder();
+            StringBuilder sbParamPlacholders = new StringBuilder();
+
+            sbCommandText.Append("INSERT ");
+            string owner = "dbo";
+            if (!string.IsNullOrEmpty(connection.TableOwnerName))
+                owner = connection.TableOwnerName;
+            // Owner defaults to dbo. A ']' inside a bracketed identifier is escaped by doubling
+            // it.
+            sbCommandText.Append("[" + owner.Replace("]", "]]") + " ].");
+
+            sbCommandText.Append("[" + (connection.TableName ?? string.Empty).Replace("]", "]]") + "] (");
+            for (int i = 0; i < columns.Count; i++)
+            {
+                string colName = columns[i];
+                ITraceColumnDef colDef = schema.Columns[colName];
+
+                if (colName != "RowNumber")
+                {
+                    sbCommandText.Append("[" + colName + "]");
+                    sbParamPlacholders.Append("@" + colName);
+
+                    SqlParameter param = new SqlParameter("@" + colName, (SqlDbType)colDef.SqlType);
+                    param.SourceVersion = DataRowVersion.Current;
+                    // SourceColumn ties each parameter to the same-named column that is added to
+                    // dataTableForInsert below.
+                    param.SourceColumn = colName;
+
+                    dataAdapter.InsertCommand.Parameters.Add(param);
+
+                    if (i < columns.Count - 1)
+                    {
+                        sbCommandText.Append(", ");
+                        sbParamPlacholders.Append(", ");
+                    }
+
+                    dataTableForInsert.Columns.Add(colName, colDef.DataType);
+                }
+            }
+
+
+            // BinaryData is always present because CreateTraceStartRecord writes the trace header
+            // into that column.
+            if (columns.IndexOf("BinaryData") == -1)
+            {
+                if (sbCommandText.Length > 0)
+                {
+                    sbCommandText.Append(", ");
+                    sbParamPlacholders.Append(", ");
+                }
+                sbCommandText.Append("[BinaryData]");
+                sbParamPlacholders.Append("@BinaryData");
+
+                SqlParameter paramBinary = new SqlParameter("@BinaryData", SqlDbType.Binary);
+                paramBinary.SourceVersion = DataRowVersion.Current;
+                paramBinary.SourceColumn = "BinaryData";
+                dataAdapter.InsertCommand.Parameters.Add(paramBinary);
+                dataTableForInsert.Columns.Add("BinaryData", typeof(byte[]));
+            }
+
+
+            sbCommandText.Append(") VALUES (");
+            sbCommandText.Append(sbParamPlacholders.ToString());
+            sbCommandText.Append(")");
+
+
+            dataAdapter.InsertCommand.CommandText = sbCommandText.ToString();
+
+            return dataAdapter;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Returns a new row that is not yet added to data, so the caller must add it. data must
+        /// have a BinaryData column.
+        /// </summary>
+        public static DataRow CreateTraceStartRecord(DataTable data, ITraceSchema schema, string tracingServerName, SqlTraceVersion traceVersion)
+        {
+            object trcStartEventClass = schema.Columns["EventClass"].GetValueByLookup("TraceStart");
+            
+            DataRow rowStartTrace = data.NewRow();
+            if (data.Columns.IndexOf("EventClass") > -1)
+                rowStartTrace["EventClass"] = trcStartEventClass;
+
+            System.IO.Stream st = null;
+            if(schema is SqlAnalysisServicesTraceSchema)
+                st = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.TraceAnalyzer.ssastrcheader.bin");
+            else if(schema is SqlServerTraceSchema )
+                st = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.TraceAnalyzer.dbtrcheader.bin");
+           
+          
+            byte[] BinHeader = new byte[st.Length];
+            st.Read(BinHeader, 0, (int)st.Length);
+
+            //Replace new Server 
+            //First 391 bytes is the SQL metadata header of SQLServer
+            if (BinHeader.Length > 390)
+            {
+                // Byte 390 is set to 9 for SqlServer2005, 10 for SqlServer2008 and 8 for any other
+                // version.
+                if (traceVersion == SqlTraceVersion.SqlServer2005)
+                    BinHeader[390] = Convert.ToByte(9);
+                else if (traceVersion == SqlTraceVersion.SqlServer2008)
+                    BinHeader[390] = Convert.ToByte(10);
+                else
+                    BinHeader[390] = Convert.ToByte(8);
+            }
+            // The header is handled as UTF-16 text, so the SERVERNAME placeholder must be stored
+            // in UTF-16 for the replace to find it.
+            string tmpHdrStr = System.Text.Encoding.Unicode.GetString(BinHeader);
+            tmpHdrStr = tmpHdrStr.Replace("SERVERNAME", tracingServerName);
+            BinHeader = System.Text.Encoding.Unicode.GetBytes(tmpHdrStr);
+
+            rowStartTrace["BinaryData"] = BinHeader;
+
+            return rowStartTrace;
+        }
+
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+namespace EvvaVo.DbTools.Plugin.Framework
+{
+    /// <summary>
+    /// Creating a registrar loads the plugins at once; the loader is not exposed.
+    /// </summary>
+    public sealed class PluginRegistrar
+    {
+        PluginLoader _watcher;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="PluginRegistrar"/> class.
+        /// </summary>
+        public PluginRegistrar(string pluginPattern)
+        {                       
+            StubLoad(pluginPattern);
+        }
+
+        private void StubLoad(string assembliesPattern)
+        {
+            _watcher = new PluginLoader(assembliesPattern);
+        }
+    }
+
+    public sealed class PluginLoader
+    {
+        private bool _showDatabases = false;
+        private string _currentPath = string.Empty;
+        private string _searchPattern = "*.dll";
+        private Dictionary<Guid, IPluginFactory> _plugins = new Dictionary<Guid, IPluginFactory>();
+        private List<IPluginFactory> _factories = new List<IPluginFactory>();
+        private List<IPlugin> _initializedPlugins = new List<IPlugin>();
+
+        /// <summary>
+        /// Scans the application base folder, not its subfolders, using the given file pattern.
+        /// </summary>
+        public PluginLoader(string assembliesPattern)
+        {
+            _currentPath = AppDomain.CurrentDomain.BaseDirectory;
+            _searchPattern = assembliesPattern;
+            string[] pluginNames = GetRequiredPluginsNames();
+
+            for (int i = 0; i < pluginNames.Length; i++)
+            {
+                LoadPlugin(pluginNames[i], _plugins);
+            }
+        }
+
+        /// <summary>
+        /// Adds the plugin assembly.
+        /// </summary>
+        /// <param name="assemblyName">Name of the assembly.</param>
+        public void AddPluginAssembly(string assemblyName)
+        {            
+            // The name is combined with the base folder here and again in LoadPlugin; that is
+            // harmless when the first path is already absolute.
+            LoadPlugin(Path.Combine(_currentPath, assemblyName), _plugins);
+        }
+
+        private void LoadPlugin(string pluginName, Dictionary<Guid,IPluginFactory> plugins)
+        {
+            Type pluginType = null;
+            Assembly pluginAssembly = null;
+            try
+            {
+                // Any load failure skips the assembly silently, so non-plugin DLLs matching the
+                // pattern are ignored.
+                pluginAssembly = Assembly.LoadFrom(Path.Combine(_currentPath, pluginName));
+                byte[] Key = pluginAssembly.GetName().GetPublicKey();
+            }
+            catch
+            {
+                return;
+            }
+            Type[] types = pluginAssembly.GetExportedTypes();
+            foreach (Type t in types)
+            {
+                Type[] interfaces = t.GetInterfaces();
+                foreach (Type i in interfaces)
+                {                    
+                    // Matches by the simple interface name, and abstract types are skipped because
+                    // they cannot be created.
+                    if (i.Name.Equals("IPluginFactory") && !t.IsAbstract)
+                    {
+                        pluginType = t;
+                        // A type without a public parameterless constructor throws here and stops
+                        // the loading of every later file.
+                        IPluginFactory pluginInstance = Activator.CreateInstance(pluginType) as IPluginFactory;
+                        // Two factories with the same PluginId make Add throw on the duplicate
+                        // key.
+                        _plugins.Add(pluginInstance.PluginId,pluginInstance);
+                        _factories.Add(pluginInstance);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets the required plugins names.
+        /// </summary>
+        /// <returns></returns>
+        public string[] GetRequiredPluginsNames()
+        {
+            // Returns full paths; Path.Combine in LoadPlugin keeps them unchanged because they are
+            // rooted.
+            string[] names = Directory.GetFiles(_currentPath, _searchPattern, SearchOption.TopDirectoryOnly);
+
+            return names;
+        }
+
+        /// <summary>
+        /// Gets the plugin factories.
+        /// </summary>
+        /// <value>The plugins.</value>
+        public List<IPluginFactory> PluginFactories
+        {
+            get 
+            {
+                return _factories;
+            }
+        }
+
+        public List<IPlugin> InitilaizedPlugins
+        {
+            get { return _initializedPlugins; }            
+        }
+
+        public bool ShowDatabases
+        {
+            get { return _showDatabases; }
+            set { _showDatabases = value; }
+        }
+    }
+}

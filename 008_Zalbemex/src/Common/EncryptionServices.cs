@@ -1,0 +1,70 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+
+namespace Zalbemex.Common
+{    
+    internal class EncryptionServices
+    {
+        static private byte[] PublicKey = new byte[32];
+        static private byte[] IV = new byte[16];
+
+        internal static byte[] Encrypt(byte[] data)
+        {
+            RijndaelManaged crypto = new RijndaelManaged();
+            ICryptoTransform cipher = crypto.CreateEncryptor(PublicKey, IV);
+            return cipher.TransformFinalBlock(data, 0, data.Length);
+        }
+
+        internal static string EncryptText(string data)
+        {
+            byte[] rawData = System.Text.Encoding.Unicode.GetBytes(data);
+            byte[] cipher = Encrypt(rawData);
+
+            return System.Text.Encoding.Unicode.GetString(cipher);
+        }
+
+        internal static string EncryptTextToBase64(string data)
+        {
+            byte[] rawData = System.Text.Encoding.Unicode.GetBytes(data);
+            byte[] cipher = Encrypt(rawData);
+
+            return  Convert.ToBase64String(cipher);
+        }
+
+        internal static byte[] EncryptTextToBytes(string data)
+        {
+            byte[] rawData = System.Text.Encoding.Unicode.GetBytes(data);
+            return Encrypt(rawData);           
+        }
+
+        internal static byte[] Decrypt(byte[] data)
+        {
+            RijndaelManaged crypto = new RijndaelManaged();
+            ICryptoTransform cipher = crypto.CreateDecryptor(PublicKey, IV);
+
+            return cipher.TransformFinalBlock(data, 0, data.Length);
+
+        }
+
+        internal static string DecryptBytesToText(byte[] data)
+        {
+            byte[] raw =  Decrypt(data);
+            return System.Text.Encoding.Unicode.GetString(raw);
+        }
+
+        internal static string DecryptText(string data)
+        {
+            byte[] rawdata = System.Text.Encoding.Unicode.GetBytes(data);
+            byte[] cipher = Decrypt( rawdata );
+
+            return System.Text.Encoding.Unicode.GetString(cipher );
+        }
+
+        internal static string DecryptTextFromBase64(string data)
+        {
+            byte[] rawdata = Decrypt(Convert.FromBase64String(data));
+            return System.Text.Encoding.Unicode.GetString(rawdata);
+        }
+    }
+}

@@ -1,0 +1,216 @@
+using System;
+using System.Text;
+using System.Windows.Forms;
+using System.IO;
+using System.Reflection;
+using Zalbemex.Common;
+
+namespace Zalbemex.TrayMonitor
+{
+    /// <summary>
+    /// Helpers that start companion tools from folders next to this application's folder. Every
+    /// failure is shown to the user and not thrown.
+    /// </summary>
+    class Utils
+    {
+        /// <summary>
+        /// A single static flag shared by every report thread. A second SendReport call made before
+        /// a thread reads it changes what the earlier thread does.
+        /// </summary>
+        private static bool _waitForOutput = false;
+
+        /// <summary>
+        /// Returns an empty string when the resource is missing. Otherwise each line has a newline
+        /// before it, as in the ServerMonitor constructor.
+        /// </summary>
+        public static string GetResourceAsText(string resourceName)
+        {
+            Stream str = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+            if (str != null)
+            {
+                StreamReader rdr = new StreamReader(str, Encoding.UTF8);
+                string sLine = string.Empty;
+                string s = string.Empty;
+
+                while ((s = rdr.ReadLine()) != null)
+                    sLine += Environment.NewLine + s;
+                rdr.Close();
+                str.Close();
+                
+                return sLine;
+            }
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// Start SQL Deadlock Detector
+        /// </summary>
+        /// <param name="serverName"></param>
+        public static void StartDeadlockDetector(string serverName)
+        {
+            try
+            {
+                string executablePath = Application.ExecutablePath;
+                System.IO.FileInfo f = new FileInfo(executablePath);
+                DirectoryInfo fd = f.Directory;
+                // The tool folder is looked for inside the parent of this executable's own folder,
+                // not beside the executable.
+                DirectoryInfo pd = fd.Parent;
+                DirectoryInfo[] qd = pd.GetDirectories("DeadlockDetector");
+                if (qd.Length > 0)
+                {
+                    FileInfo tf = new FileInfo(Path.Combine(qd[0].FullName, "SqlToolsEnv.exe"));
+                    System.Diagnostics.Process.Start(tf.FullName);
+                }
+                else
+                {
+                    throw new FileNotFoundException("SQL Deadlock Detector folder (..\\DeadlockDetector) not found.");
+                }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Could not start SQL Deadlock Detector: " + e.Message, Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+        }
+
+        /// <summary>
+        /// Start SQL HeartBeat
+        /// </summary>
+        /// <param name="serverName"></param>
+        public static void StartHeartBeat(string serverName)
+        {
+            try
+            {
+                string executablePath = Application.ExecutablePath;
+                System.IO.FileInfo f = new FileInfo(executablePath);
+                DirectoryInfo fd = f.Directory;
+                DirectoryInfo pd = fd.Parent;
+                DirectoryInfo[] qd = pd.GetDirectories("HeartBeat");
+                if (qd.Length > 0)
+                {
+                    FileInfo tf = new FileInfo(Path.Combine(qd[0].FullName, "SqlToolsEnv.exe"));
+                    System.Diagnostics.Process.Start(tf.FullName);
+                }
+                else
+                {
+                    throw new FileNotFoundException("SQL HeartBeat folder (..\\HeartBeat) not found.");
+                }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Could not start SQL HeartBeat: " + e.Message, Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+        }
+
+        /// <summary>
+        /// Start SQL Accelerator
+        /// </summary>
+        /// <param name="serverName"></param>
+        public static void StartEvvaVo(string serverName)
+        {
+            try
+            {
+                string executablePath = Application.ExecutablePath;
+                System.IO.FileInfo f = new FileInfo(executablePath);
+                DirectoryInfo fd = f.Directory;
+                DirectoryInfo pd = fd.Parent;
+                DirectoryInfo[] qd = pd.GetDirectories("EvvaVo Accelerator");
+                if (qd.Length > 0)
+                {
+                    FileInfo tf = new FileInfo(Path.Combine(qd[0].FullName, "EvvaVoUI.exe"));
+                    System.Diagnostics.Process.Start(tf.FullName);
+                }
+                else
+                {
+                    throw new FileNotFoundException("SQL Accelerator folder (..\\EvvaVo Accelerator) not found.");
+                }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Could not start SQL Accelerator: " + e.Message, Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+        }
+
+        /// <summary>
+        /// Send activity report
+        /// </summary>
+        public static void SendReport()
+        {
+            SendReport(true);
+        }
+
+        /// <summary>
+        /// Send activity report
+        /// </summary>
+        public static void SendReport(bool notifyStatus)
+        {
+            try
+            {
+                string executablePath = Application.ExecutablePath;
+                System.IO.FileInfo f = new FileInfo(executablePath);
+                DirectoryInfo fd = f.Directory;
+                DirectoryInfo pd = fd.Parent;
+                DirectoryInfo[] qd = pd.GetDirectories("EvvaVo Accelerator");
+                if (qd.Length > 0)
+                {
+                    FileInfo tf = new FileInfo(Path.Combine(qd[0].FullName, "EvvaVoUI.exe"));
+                    // The report process runs on a background, lowest-priority thread so that the
+                    // UI never waits for it. Being a background thread, it does not keep the
+                    // application alive at exit.
+                    System.Threading.Thread waitingThread = new System.Threading.Thread(WaitForProcessOutput);
+                    waitingThread.IsBackground = true;
+                    waitingThread.Priority = System.Threading.ThreadPriority.Lowest;
+                    _waitForOutput = notifyStatus;
+                    waitingThread.Start(tf.FullName);
+                }
+                else
+                {
+                    throw new FileNotFoundException("SQL Accelerator folder (..\\EvvaVo) not found.");
+                }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Could not start SQL Accelerator: " + e.Message, Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+        }
+
+        /// <summary>
+        /// Wait for process
+        /// </summary>
+        /// <param name="param"></param>
+        private static void WaitForProcessOutput(object param)
+        {
+            if (!_waitForOutput)
+            {
+                try
+                {
+                    // Without a status notice, the launch is fire-and-forget and any launch error
+                    // is ignored.
+                    System.Diagnostics.Process.Start((string)param, "genReport");
+                }
+                catch
+                {
+                }
+                return;
+            }
+
+            System.Diagnostics.Process p = null;
+            try
+            {
+                p = System.Diagnostics.Process.Start((string)param, "genReport");
+                p.WaitForExit();
+                // Only a positive exit code is reported as an error. Zero or a negative code shows
+                // the sent message.
+                if (p.ExitCode > 0)
+                {
+                    MessageBox.Show("Error generating or sending report. Error code: " + p.ExitCode.ToString(), Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+                else MessageBox.Show("The report has been sent.", Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Could not generate report: " + e.Message, Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+        }
+    }
+}
