@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using EvvaVo.DbTools.Common;
+using Zalbemex.DbTools.Common;
 
 namespace EvvaVo.DbTools.Plugin.Framework
 {
@@ -57,7 +57,7 @@ namespace EvvaVo.DbTools.Plugin.Framework
         /// Gets the progress form.
         /// </summary>
         /// <value>The progress form.</value>
-        IProgressForm ProgressForm { get; }        
+        IProgressDialog ProgressForm { get; }        
 
         /// <summary>
         /// Refreshes the plugins.

@@ -1,6 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
-using EvvaVo.DbTools.Common;
+using Zalbemex.DbTools.Common;
 
 namespace EvvaVo.DbTools.Plugin.Framework
 {

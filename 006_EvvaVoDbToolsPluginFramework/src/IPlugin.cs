@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using EvvaVo.DbTools.Common;
+using Zalbemex.DbTools.Common;
 using System.Data;
 using System.Data.SqlClient;
 

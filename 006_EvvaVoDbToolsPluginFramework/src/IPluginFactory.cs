@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using EvvaVo.DbTools.Common;
+using Zalbemex.DbTools.Common;
 using System.Drawing;
 using System.Configuration;
-using EvvaVo.DbTools.Common.AppSettings;
+using Zalbemex.DbTools.Common.AppSettings;
 
 namespace EvvaVo.DbTools.Plugin.Framework
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Data;
-using EvvaVo.DbTools.Common;
+using Zalbemex.DbTools.Common;
 using System.Data.SqlClient;
 
 namespace EvvaVo.DbTools.Plugin.Framework

@@ -1,0 +1,11 @@
+using System.Configuration;
+
+namespace Zalbemex.DbTools.Common.AppSettings
+{
+    /// <summary>
+    /// Base of the plugins' settings classes.
+    /// </summary>
+    public abstract class CustomAppSettingsBase : ApplicationSettingsBase
+    {
+    }
+}
