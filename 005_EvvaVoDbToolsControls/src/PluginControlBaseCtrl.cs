@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using EvvaVo.DbTools.Plugin.Framework;
-using EvvaVo.DbTools.Common;
+using Zalbemex.DbTools.Common;
 using DevExpress.XtraBars.Ribbon;
 using DevExpress.XtraEditors;
 

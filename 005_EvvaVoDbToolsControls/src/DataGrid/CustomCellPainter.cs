@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
-using EvvaVo.DbTools.Common;
+using Zalbemex.DbTools.Common;
 
 namespace EvvaVo.DbTools.Controls.DataGrid
 {
@@ -43,7 +43,7 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 						try
 						{
 							System.Data.DataTable table = grid.DataSource as System.Data.DataTable;
-							if(grid.DataSource is EvvaVo.DbTools.Common.CustomSortDataView)
+							if(grid.DataSource is Zalbemex.DbTools.Common.CustomSortDataView)
 							{
 								CustomSortDataView dataView = (CustomSortDataView)grid.DataSource;
 								table = dataView.Table;

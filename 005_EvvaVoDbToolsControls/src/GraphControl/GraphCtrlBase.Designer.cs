@@ -31,7 +31,7 @@ namespace EvvaVo.DbTools.Controls.GraphControl
             this.splitContainer1 = new System.Windows.Forms.SplitContainer();
             this.vScrollBar1 = new System.Windows.Forms.VScrollBar();
             this.hScrollBar1 = new System.Windows.Forms.HScrollBar();
-            this.panelDraw = new EvvaVo.DbTools.Controls.GraphControl.PaintPanel();
+            this.panelDraw = new EvvaVo.DbTools.Controls.PaintPanel();
             this.propertyGridCtrl1 = new EvvaVo.DbTools.Controls.PropertyGrid.PropertyGridCtrl();
             this.splitContainer1.Panel1.SuspendLayout();
             this.splitContainer1.Panel2.SuspendLayout();

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using EvvaVo.DbTools.Common.Graph;
-using EvvaVo.DbTools.Common.GraphicsServices;
-using EvvaVo.DbTools.Common;
+using Zalbemex.DbTools.Common.Graph;
+using Zalbemex.DbTools.Common.GraphicsServices;
+using Zalbemex.DbTools.Common;
 
 namespace EvvaVo.DbTools.Controls.GraphControl
 {
@@ -182,7 +182,7 @@ namespace EvvaVo.DbTools.Controls.GraphControl
                         y2,
                         12,
                         4,
-                        link.Text, EvvaVo.DbTools.Common.GraphicsServices.ArrowPosition.Middle);
+                        link.Text, Zalbemex.DbTools.Common.GraphicsServices.ArrowPosition.Middle);
 
                 // The label rectangle is stored on the link during paint. The label pass below and
                 // RefreshScroll use the value from the most recent paint.

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using EvvaVo.DbTools.Common.Graph;
+using Zalbemex.DbTools.Common.Graph;
 
 namespace EvvaVo.DbTools.Controls.GraphControl
 {
