@@ -175,7 +175,7 @@ namespace SqlServerStandIn
             Table table = new Table { Owner = owner, Name = name };
             foreach (string part in Split(definition, ','))
             {
-                Match m = Match(part.Trim(), "^(" + Name + @")\s+(\w+)\s*(?:\(\s*(max|\d+)(?:\s*,\s*\d+)?\s*\))?(.*)$");
+                Match m = Match(part.Trim(), "^(" + Name + @")\s+\[?(\w+)\]?\s*(?:\(\s*(max|\d+)(?:\s*,\s*\d+)?\s*\))?(.*)$");
                 if (!m.Success)
                     throw new SqlError(102, 15, "Incorrect syntax near '" + part.Trim() + "'.");
                 string type = m.Groups[2].Value.ToLowerInvariant();

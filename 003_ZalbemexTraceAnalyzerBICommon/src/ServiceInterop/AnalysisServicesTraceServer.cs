@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using Zalbemex.TraceAnalyzer.Common;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting;

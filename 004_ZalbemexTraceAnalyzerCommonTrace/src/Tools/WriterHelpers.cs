@@ -25,7 +25,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
             dataAdapter.InsertCommand = new SqlCommand();
             // The connection is created but not opened. The adapter opens and closes it on Update
             // when it is closed.
-            dataAdapter.InsertCommand.Connection = new SqlConnection(DbTools.Plugin.SqlClientTools.Server.GetConnectionString(connection));
+            dataAdapter.InsertCommand.Connection = new SqlConnection(EvvaVo.DbTools.Plugin.SqlClientTools.Server.GetConnectionString(connection));
 
             dataTableForInsert = new DataTable();
 

@@ -1,5 +1,5 @@
 // Stand-in for the AMO client library (Microsoft.AnalysisServices): the trace event classes and
-// columns, with Analysis Services' ids, and the XMLA request types.
+// columns, with Analysis Services' ids, the event subclasses and the XMLA request types.
 namespace Microsoft.AnalysisServices
 {
     public enum TraceEventClass
@@ -62,6 +62,18 @@ namespace Microsoft.AnalysisServices
         TextData = 42,
         ServerName = 43,
         RequestParameters = 44,
+    }
+
+    /// <summary>
+    /// The subclasses of the events the stand-in server gives; None where an event has none.
+    /// </summary>
+    public enum TraceEventSubclass
+    {
+        None = -1,
+        MdxQuery = 0,
+        CacheData = 1,
+        NonCacheData = 2,
+        Process = 4,
     }
 
     public enum XmlaRequestType

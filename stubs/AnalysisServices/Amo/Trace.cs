@@ -212,8 +212,13 @@ namespace Microsoft.AnalysisServices
     /// </summary>
     public class TraceEventArgs : EventArgs
     {
+        public TraceEventArgs()
+        {
+            EventSubclass = TraceEventSubclass.None;
+        }
+
         public TraceEventClass EventClass { get; set; }
-        public int EventSubclass { get; set; }
+        public TraceEventSubclass EventSubclass { get; set; }
         public DateTime CurrentTime { get; set; }
         public DateTime StartTime { get; set; }
         public DateTime EndTime { get; set; }

@@ -43,14 +43,14 @@ namespace AnalysisServicesStandIn
             string requestType = Element(doc, "RequestType") ?? string.Empty;
             bool serverState = ServerState.Contains(requestType);
             DateTime start = Program.Begin(session, requestType);
-            Events.Fire(serverState ? TraceEventClass.ServerStateDiscoverBegin : TraceEventClass.DiscoverBegin, session, 0, requestType, start, null, 0, null);
+            Events.Fire(serverState ? TraceEventClass.ServerStateDiscoverBegin : TraceEventClass.DiscoverBegin, session, -1, requestType, start, null, 0, null);
             System.Diagnostics.Stopwatch work = System.Diagnostics.Stopwatch.StartNew();
             DataTable table;
             lock (State.Lock)
                 table = Rowset(requestType, Element(doc, "CATALOG_NAME"), Element(doc, "CUBE_NAME"), session);
             long cpu = work.ElapsedMilliseconds;
             Program.End(session, cpu);
-            Events.Fire(serverState ? TraceEventClass.ServerStateDiscoverEnd : TraceEventClass.DiscoverEnd, session, 0, requestType, start, DateTime.Now, cpu, null);
+            Events.Fire(serverState ? TraceEventClass.ServerStateDiscoverEnd : TraceEventClass.DiscoverEnd, session, -1, requestType, start, DateTime.Now, cpu, null);
             StringWriter writer = new StringWriter();
             table.WriteXml(writer, XmlWriteMode.WriteSchema);
             return writer.ToString();

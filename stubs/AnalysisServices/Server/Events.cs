@@ -34,7 +34,7 @@ namespace AnalysisServicesStandIn
         }
 
         /// <summary>
-        /// Gives the event, with the columns each started trace holds for it, to the trace's
+        /// Gives the event (subclass -1 for none), with the columns each started trace holds for it, to the trace's
         /// subscribers and its log file.
         /// </summary>
         public static void Fire(TraceEventClass eventClass, Session s, int subclass, string text, DateTime start, DateTime? end, long cpuMs, CatalogObject o)
@@ -82,7 +82,7 @@ namespace AnalysisServicesStandIn
         {
             switch (column)
             {
-                case TraceColumn.EventSubclass: return subclass;
+                case TraceColumn.EventSubclass: return subclass < 0 ? null : (object)subclass;
                 case TraceColumn.CurrentTime: return DateTime.Now;
                 case TraceColumn.StartTime: return start;
                 case TraceColumn.EndTime: return end;

@@ -85,7 +85,7 @@ namespace AnalysisServicesStandIn
                         State.Locks.RemoveAll(l => l.Session == session);
                         Monitor.PulseAll(State.Lock);
                     }
-                    Events.Fire(TraceEventClass.AuditLogout, session, 0, null, DateTime.Now, DateTime.Now, 0, null);
+                    Events.Fire(TraceEventClass.AuditLogout, session, -1, null, DateTime.Now, DateTime.Now, 0, null);
                 }
             }
         }
@@ -106,7 +106,7 @@ namespace AnalysisServicesStandIn
                 session.ConnectionId = session.Spid = Interlocked.Increment(ref _lastConnectionId);
                 State.Sessions.Add(session);
             }
-            Events.Fire(TraceEventClass.AuditLogin, session, 0, null, DateTime.Now, null, 0, null);
+            Events.Fire(TraceEventClass.AuditLogin, session, -1, null, DateTime.Now, null, 0, null);
             return State.Version;
         }
 
@@ -191,7 +191,7 @@ namespace AnalysisServicesStandIn
             {
                 if (process.Success)
                 {
-                    Events.Fire(TraceEventClass.ProgressReportBegin, session, 1, "Processing " + target.Name, DateTime.Now, null, 0, target);
+                    Events.Fire(TraceEventClass.ProgressReportBegin, session, 4, "Processing " + target.Name, DateTime.Now, null, 0, target);
                     int milliseconds = process.Groups[2].Success ? int.Parse(process.Groups[2].Value) : 0;
                     Thread.Sleep(milliseconds);
                     idle += TimeSpan.FromMilliseconds(milliseconds);
@@ -206,12 +206,12 @@ namespace AnalysisServicesStandIn
                         session.WriteKB += target.SizeKB;
                         target.LastProcessed = DateTime.Now;
                     }
-                    Events.Fire(TraceEventClass.ProgressReportEnd, session, 1, "Processed " + target.Name, DateTime.Now, DateTime.Now, 0, target);
+                    Events.Fire(TraceEventClass.ProgressReportEnd, session, 4, "Processed " + target.Name, DateTime.Now, DateTime.Now, 0, target);
                     answer = "Processed " + target.Name + ".";
                 }
                 else
                 {
-                    Events.Fire(TraceEventClass.QueryCubeBegin, session, 0, null, DateTime.Now, null, 0, target);
+                    Events.Fire(TraceEventClass.QueryCubeBegin, session, -1, null, DateTime.Now, null, 0, target);
                     bool hit, aggregationHit;
                     lock (State.Lock)
                     {
@@ -233,8 +233,8 @@ namespace AnalysisServicesStandIn
                     if (hit)
                         Events.Fire(TraceEventClass.GetDataFromCache, session, 1, null, DateTime.Now, DateTime.Now, 0, target);
                     if (aggregationHit)
-                        Events.Fire(TraceEventClass.GetDataFromAggregation, session, 0, null, DateTime.Now, DateTime.Now, 0, target);
-                    Events.Fire(TraceEventClass.QueryCubeEnd, session, 0, null, DateTime.Now, DateTime.Now, 0, target);
+                        Events.Fire(TraceEventClass.GetDataFromAggregation, session, -1, null, DateTime.Now, DateTime.Now, 0, target);
+                    Events.Fire(TraceEventClass.QueryCubeEnd, session, -1, null, DateTime.Now, DateTime.Now, 0, target);
                     answer = target.Name + ": " + (hit ? "read from the cache" : "read " + target.SizeKB + " KB") + ".";
                 }
             }
