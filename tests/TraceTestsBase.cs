@@ -75,11 +75,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// Waits up to five seconds for the condition.
+        /// Waits up to the given seconds for the condition.
         /// </summary>
-        protected static bool Until(Func<bool> condition)
+        protected static bool Until(Func<bool> condition, int seconds = 5)
         {
-            for (int i = 0; i < 50 && !condition(); i++)
+            for (int i = 0; i < seconds * 10 && !condition(); i++)
                 Thread.Sleep(100);
             return condition();
         }
