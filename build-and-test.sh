@@ -3,7 +3,7 @@
 # Xvfb. Exits non-zero when the build or a test fails.
 set -eo pipefail
 cd "$(dirname "$0")"
-packages="mono-complete xvfb xauth libgdiplus"
+packages="mono-complete xvfb xauth libgdiplus gcc"
 if ! dpkg -s $packages >/dev/null 2>&1; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $packages >/dev/null
