@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 
-using Zalbemex.DbTools.Plugin.Framework;
+using EvvaVo.DbTools.Plugin.Framework;
 using Zalbemex.DbTools.Common;
 using System.Data;
 using Zalbemex.DbTools.Plugins.OLAPHeartBeat.Data;
@@ -10,7 +10,7 @@ using System.Threading;
 
 namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 {
-    public class Plugin : Zalbemex.DbTools.Plugin.Framework.PluginBase
+    public class Plugin : EvvaVo.DbTools.Plugin.Framework.PluginBase
     {
         static List<string> _measurementColumns;
         private Dictionary<string, double> _aggregations = new Dictionary<string, double>();
@@ -33,6 +33,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
         DataTable _objectActivity;
         internal object _serverObject;
         internal ManualResetEvent _resetEvent = new ManualResetEvent(true);
+        private OLAPServices _olapServices = new OLAPServices();
 
         static Plugin()
         {
@@ -139,6 +140,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                 _locks = OLAPServices.GetDiscoverToTable(_serverObject, XmlaQueries.DISCOVER_LOCKS);
             else
                 OLAPServices.GetDiscoverToTable(_serverObject, XmlaQueries.DISCOVER_LOCKS, _locks);
+            ProcessLocksTable();
 
             if (_sessions == null )
                 _sessions = OLAPServices.GetDiscoverToTable(_serverObject, XmlaQueries.DISCOVER_SESSIONS);
@@ -351,6 +353,11 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
             _seriesData.Clear();
             _lastCheckTime = DateTime.MinValue;
             _heartBeatData.Clear();
+        }
+
+        internal OLAPServices OLAPServices
+        {
+            get { return _olapServices; }
         }
 
         internal PluginControl PluginControlInstance

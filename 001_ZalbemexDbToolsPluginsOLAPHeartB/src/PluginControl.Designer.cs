@@ -46,7 +46,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 			this.btnOptions = new System.Windows.Forms.ToolStripButton();
 			this.btnRefreshNow = new System.Windows.Forms.ToolStripButton();
 			this.splitContainer1 = new System.Windows.Forms.SplitContainer();
-			this.roundedContainerCtrl1 = new Zalbemex.DbTools.Controls.RoundedContainerCtrl();
+			this.roundedContainerCtrl1 = new EvvaVo.DbTools.Controls.RoundedContainerCtrl();
 			this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
 			this.imageList1 = new System.Windows.Forms.ImageList(this.components);
 			this.toolStrip1.SuspendLayout();
@@ -393,7 +393,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 		private System.Windows.Forms.ToolStripButton btnAll;
 		private System.Windows.Forms.ToolTip toolTip1;
 		private System.Windows.Forms.ImageList imageList1;
-		private Zalbemex.DbTools.Controls.RoundedContainerCtrl roundedContainerCtrl1;
+		private EvvaVo.DbTools.Controls.RoundedContainerCtrl roundedContainerCtrl1;
 		private System.Windows.Forms.ToolStripSeparator toolStripSeparator3;
 		private System.Windows.Forms.ToolStripButton btnRefreshNow;
 		private System.Windows.Forms.ToolStripButton btnOptions;

@@ -8,20 +8,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.ComponentModel;
 using Zalbemex.DbTools.Common;
-using Zalbemex.DbTools.Common.Logs;
-using Zalbemex.DbTools.Common.Utils;
-using Zalbemex.DbTools.Controls;
-using Zalbemex.DbTools.Controls.Data;
-using Zalbemex.DbTools.Controls.Controls;
-using Zalbemex.DbTools.Common.Options;
-using Zalbemex.DbTools.Controls.Options;
-using Zalbemex.DbTools.Plugin.Framework;
+using EvvaVo.DbTools.Controls;
+using EvvaVo.DbTools.Plugin.Framework;
 using Zalbemex.DbTools.Plugins.OLAPHeartBeat.AppSettings;
 using Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.Charts;
 using Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat;
 using Zalbemex.DbTools.Plugins.OLAPHeartBeat.Forms;
 using Zalbemex.DbTools.Plugins.OLAPHeartBeat.Properties;
-using Zalbemex.DbTools.Controls.SplashControls;
+using EvvaVo.DbTools.Controls.SplashControls;
 
 namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 {
@@ -315,9 +309,9 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
         {
             get
             {
-                string result = _plugin.DisplayName;
+                string result = Plugin.DisplayName;
 
-                if (_plugin.FileName != String.Empty)
+                if (Plugin.FileName != String.Empty)
                     result += " - " + System.IO.Path.GetFileName(_plugin.FileName);
                 else
                     if (Connection != null)

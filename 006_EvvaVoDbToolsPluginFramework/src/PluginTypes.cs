@@ -14,5 +14,6 @@ namespace EvvaVo.DbTools.Plugin.Framework
         DatabaseAnalysis,
         DataAnalysis,
         ModalWindow,
+        External,
     }
 }

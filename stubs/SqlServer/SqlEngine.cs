@@ -42,9 +42,9 @@ namespace SqlServerStandIn
         {
             count = 0;
             Match m;
-            if ((m = Match(s, @"^select\s+is_broker_enabled\s+from\s+sys\.databases\s+where\s+database_id\s*=\s*db_id\s*\(\s*" + Literal + @"\s*\)$")).Success)
+            if ((m = Match(s, @"^select\s+is_broker_enabled\s+from\s+sys\.databases\s+where\s+database_id\s*=\s*db_id\s*\(\s*(?:" + Literal + @"|(@\w+))\s*\)$")).Success)
             {
-                Database db = Catalog.Find(m.Groups[1].Value.Replace("''", "'"));
+                Database db = Catalog.Find(m.Groups[2].Success ? System.Convert.ToString(Value(m.Groups[2].Value, p)) : m.Groups[1].Value.Replace("''", "'"));
                 return Result(w, new[] { Col("is_broker_enabled", "bit") }, db == null ? new object[0][] : new[] { new object[] { db.BrokerEnabled } }, out count);
             }
             if (Match(s, @"^select\s+name\s+from\s+sys\.databases$").Success)

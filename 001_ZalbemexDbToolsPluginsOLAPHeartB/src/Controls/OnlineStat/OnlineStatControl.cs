@@ -16,7 +16,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
 	{
         #region PRIVATE MEMBERS
 
-        private Zalbemex.DbTools.Plugin.Framework.PluginBase _plugin;
+        private EvvaVo.DbTools.Plugin.Framework.PluginBase _plugin;
 
         private bool _isClosed;
 		/// <summary>
@@ -41,12 +41,12 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
         private int _lastHintedSpid  = 0;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Timer timerRefresh;
-        private Zalbemex.DbTools.Controls.CustomTooltip.BalloonToolTip balloonToolTip1;
+        private EvvaVo.DbTools.Controls.CustomTooltip.BalloonToolTip balloonToolTip1;
         private System.Windows.Forms.Timer timerForTooltip;
 
         #endregion
 
-		public OnlineStatControl(Zalbemex.DbTools.Plugin.Framework.PluginBase plugin)
+		public OnlineStatControl(EvvaVo.DbTools.Plugin.Framework.PluginBase plugin)
 		{
             // This call is required by the Windows.Forms Designer.
             InitializeComponent();
@@ -552,7 +552,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
         {
             this.components = new System.ComponentModel.Container();
             this.timerRefresh = new System.Windows.Forms.Timer(this.components);
-            this.balloonToolTip1 = new Zalbemex.DbTools.Controls.CustomTooltip.BalloonToolTip();
+            this.balloonToolTip1 = new EvvaVo.DbTools.Controls.CustomTooltip.BalloonToolTip();
             this.timerForTooltip = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Forms
+{
+    public class TAPromotionForm : Form
+    {
+    }
+}
