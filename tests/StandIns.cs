@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Xunit;
@@ -11,32 +10,56 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Starts the SQL Server and Analysis Services stand-ins from out/stubs once, on free ports,
-    /// and ends them when the test run ends.
+    /// Starts the SQL Server and Analysis Services stand-ins from out/stubs once, at their default
+    /// ports, and ends them when the test run ends.
     /// </summary>
     static class StandIns
     {
-        static readonly Lazy<string> _sqlServer = new Lazy<string>(() => "localhost," + Start("SqlServer.exe", ""));
-        static readonly Lazy<string> _analysisServices = new Lazy<string>(() => "localhost:" + Start("AnalysisServicesServer.exe", "10.0.1600.22"));
+        static readonly Lazy<string> _sqlServer = new Lazy<string>(() => Start("SqlServer.exe", 1433, ""));
+        static readonly Lazy<string> _analysisServices = new Lazy<string>(() => Start("AnalysisServicesServer.exe", 2383, "10.0.1600.22"));
+        static Process _analysisServicesProcess;
 
-        /// <summary>"localhost,port" of the SQL Server stand-in.</summary>
+        /// <summary>The SQL Server stand-in, at its default port.</summary>
         public static string SqlServer
         {
             get { return _sqlServer.Value; }
         }
 
-        /// <summary>"localhost:port" of the Analysis Services stand-in.</summary>
+        /// <summary>The Analysis Services stand-in, at its default port; the same "localhost" reaches
+        /// both, as the plugin host's connection does.</summary>
         public static string AnalysisServices
         {
             get { return _analysisServices.Value; }
         }
 
-        static int Start(string program, string arguments)
+        /// <summary>
+        /// Starts the Analysis Services stand-in again with another version.
+        /// </summary>
+        public static void RestartAnalysisServices(string version)
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            if (_analysisServicesProcess != null)
+            {
+                _analysisServicesProcess.Kill();
+                _analysisServicesProcess.WaitForExit();
+            }
+            Start("AnalysisServicesServer.exe", 2383, version);
+        }
+
+        static bool Listening(int port)
+        {
+            try
+            {
+                using (new TcpClient("localhost", port))
+                    return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        static string Start(string program, int port, string arguments)
+        {
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", program);
             // its output is not read, so that it holds no pipe of the test run open
             Process process = Process.Start(new ProcessStartInfo("mono", "\"" + path + "\" " + port + " " + arguments)
@@ -44,19 +67,13 @@ namespace Tests
             EventHandler end = delegate { try { process.Kill(); } catch (InvalidOperationException) { } };
             AppDomain.CurrentDomain.ProcessExit += end;
             AppDomain.CurrentDomain.DomainUnload += end;
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", port))
-                        return port;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new TimeoutException(program + " did not start.");
+            if (program.StartsWith("Analysis"))
+                _analysisServicesProcess = process;
+            for (int i = 0; i < 100 && !Listening(port); i++)
+                Thread.Sleep(100);
+            if (!Listening(port))
+                throw new TimeoutException(program + " did not start.");
+            return "localhost";
         }
     }
 }
