@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -16,6 +17,78 @@ namespace Tests
             Assert.Equal("False", agent.Open("bob")[2]);
             agent.Close();
             Assert.Equal("Monitoring - (Not connected)", agent.CaptionWithoutConnection());
+        }
+
+        static Microsoft.AnalysisServices.Server OtherClient()
+        {
+            Microsoft.AnalysisServices.Server other = new Microsoft.AnalysisServices.Server();
+            other.Connect("Data Source=" + StandIns.AnalysisServices + ";Application Name=OtherApp;Initial Catalog=Sales DW");
+            return other;
+        }
+
+        [Fact]
+        public void OnlineStatisticsMakePointsOfTheOtherSessionsAndTheChartsShowThem()
+        {
+            HostAgent agent = HostDomain.Create<HostAgent>();
+            agent.Open("sa");
+            Microsoft.AnalysisServices.Server other = OtherClient();
+            agent.Click("btnGroupBySPID");
+            agent.Tick();
+            Assert.Contains("title:No data yet. At least 2 data points are required (a point is recorded every 2 second(s))", agent.Charts()[0]);
+            agent.Click("btnGroupByNone");
+            agent.Tick();
+            other.Execute("PROCESS Inventory 100");
+            other.Execute("SELECT {} ON 0 FROM [Inventory]");
+            agent.Tick();
+
+            double[][] points = agent.Points();
+            Assert.Equal(3, points.Length);
+            // rates need two earlier points: the first two read none
+            Assert.Equal(new double[] { 0, 0 }, points.Take(2).Select(p => p[1] + p[2] + p[3]));
+            Assert.InRange(points[2][0], 0, 100);
+            Assert.True(points[2][1] > 0 && points[2][2] > 0 && points[2][3] >= 1024);
+            Assert.True(points[2][4] + points[2][5] > 0);
+            Assert.Equal(new[] { "OtherApp" }, agent.Applications());
+            Assert.Equal("Overall SSAS CPU Activity, %:3", agent.Charts()[0][0]);
+            Assert.Equal(new[] { "Reads, KB/sec:3", "Writes, KB/sec:3" }, agent.Charts()[1].Take(2));
+
+            agent.Click("btnGroupBySPID");
+            agent.Tick();
+            Assert.DoesNotContain(agent.Charts()[0], t => t.StartsWith("title:No data"));
+            Assert.Single(agent.Charts()[0], t => !t.StartsWith("title:"));
+
+            // points older than the history go
+            agent.SetHistory(1);
+            System.Threading.Thread.Sleep(1500);
+            agent.Tick();
+            Assert.Single(agent.Points());
+            agent.SetHistory(120);
+            other.Disconnect();
+            agent.Close();
+        }
+
+        [Fact]
+        public void AVersion9ServerGetsTheCpuChartOnly()
+        {
+            StandIns.RestartAnalysisServices("9.0.1399.0");
+            try
+            {
+                HostAgent agent = HostDomain.Create<HostAgent>();
+                agent.Open("sa");
+                string[][] charts = agent.Charts();
+                Assert.NotNull(charts[0]);
+                Assert.Null(charts[1]);
+                Assert.False(agent.Visible("btnPhysicalRW"));
+                Assert.True(agent.Visible("btnCPU"));
+                agent.Tick();
+                agent.Tick();
+                Assert.Equal(2, agent.Points().Length);
+                agent.Close();
+            }
+            finally
+            {
+                StandIns.RestartAnalysisServices("10.0.1600.22");
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -55,6 +56,8 @@ namespace Tests
             Plugin.Connected += delegate { connected = true; };
             Plugin.Init(connection);
             Window = (Form)Plugin.GetWindow();
+            // the tests tick the statistics themselves
+            ((System.Windows.Forms.Timer)Field(Window, "timerGetOnlineStatistics")).Enabled = false;
             Window.Show();
             Application.DoEvents();
             return new[] { connected.ToString(), Plugin.NativeConnection.State.ToString(), Plugin.IsSysAdminServerRole().ToString(), Window.Text };
@@ -82,6 +85,63 @@ namespace Tests
                 Thread.Sleep(20);
             }
             timer.Enabled = false;
+        }
+
+        /// <summary>
+        /// The plugin's points: CPU %, reads and writes KB/s, memory, hits and misses.
+        /// </summary>
+        public double[][] Points()
+        {
+            List<double[]> points = new List<double[]>();
+            foreach (object p in (System.Collections.IEnumerable)Field(Plugin, "SeriesData"))
+                points.Add(Array.ConvertAll(new[] { "CPU", "Reads", "Writes", "Memory", "Hits", "Misses" }, n => Convert.ToDouble(Field(p, n))));
+            return points.ToArray();
+        }
+
+        /// <summary>
+        /// The application names of the per-session rows.
+        /// </summary>
+        public string[] Applications()
+        {
+            List<string> names = new List<string>();
+            foreach (System.Data.DataRow row in ((System.Data.DataTable)Field(Plugin, "Data")).Rows)
+                if (!names.Contains((string)row["ApplicationName"]))
+                    names.Add((string)row["ApplicationName"]);
+            return names.ToArray();
+        }
+
+        /// <summary>
+        /// Each chart (null where there is none): its series as "name:points", then its titles.
+        /// </summary>
+        public string[][] Charts()
+        {
+            object container = Field(Window, "_chartsContainer");
+            Dundas.Charting.WinControl.Chart[] charts = (Dundas.Charting.WinControl.Chart[])container.GetType().GetMethod("GetCharts").Invoke(container, null);
+            return Array.ConvertAll(charts, chart => chart == null ? null
+                : chart.Series.ConvertAll(x => x.Name + ":" + ((List<double>)Field(x, "XValues")).Count)
+                    .Concat(chart.Titles.ConvertAll(t => "title:" + t.Text.Trim())).ToArray());
+        }
+
+        public bool Visible(string control)
+        {
+            object item = Field(Window, control);
+            return item is ToolStripItem ? ((ToolStripItem)item).Visible : ((Control)item).Visible;
+        }
+
+        public void Click(string item)
+        {
+            ((ToolStripItem)Field(Window, item)).PerformClick();
+            Application.DoEvents();
+        }
+
+        public bool Checked(string button)
+        {
+            return (bool)Field(Field(Window, button), "Checked");
+        }
+
+        public void SetHistory(int seconds)
+        {
+            Zalbemex.DbTools.Plugins.OLAPHeartBeat.AppSettings.HeartBeatSettings.Default.HistoryOnlineGraphics = seconds;
         }
 
         public void Close()

@@ -37,7 +37,7 @@ namespace Tests
         /// </summary>
         public static void RestartAnalysisServices(string version)
         {
-            if (_analysisServicesProcess != null)
+            if (_analysisServicesProcess != null && !_analysisServicesProcess.HasExited)
             {
                 _analysisServicesProcess.Kill();
                 _analysisServicesProcess.WaitForExit();
