@@ -90,5 +90,83 @@ namespace Tests
                 StandIns.RestartAnalysisServices("10.0.1600.22");
             }
         }
+    
+        [Fact]
+        public void SessionsViewLinksSessionsLockingTheSameObjectAndShowsTheirDecodedLocks()
+        {
+            HostAgent agent = HostDomain.Create<HostAgent>();
+            agent.Open("sa");
+            Microsoft.AnalysisServices.Server writer = OtherClient(), reader = OtherClient();
+            System.Threading.Thread processing = new System.Threading.Thread(() => writer.Execute("PROCESS Sales 3000"));
+            processing.Start();
+            System.Threading.Thread.Sleep(300);
+            System.Threading.Thread querying = new System.Threading.Thread(() => reader.Execute("SELECT {} ON 0 FROM [Sales]"));
+            querying.Start();
+            System.Threading.Thread.Sleep(300);
+            agent.Tick();
+
+            Assert.Equal(2, agent.Spids().Length);
+            Assert.True(agent.RedPixels() > 20);
+            string[] types = agent.Spids().Select(s => agent.Tooltip(s).Single(i => i.StartsWith("Locks/DECODED LOCK TYPE"))).OrderBy(t => t).ToArray();
+            Assert.Equal(new[] { "Locks/DECODED LOCK TYPE: Read", "Locks/DECODED LOCK TYPE: Write" }, types);
+            Assert.Contains(agent.Tooltip(agent.Spids()[0]), i => i.StartsWith("Session/SPID: "));
+            Assert.Contains(agent.Tooltip(agent.Spids()[0]), i => i == "Connection/HOST_APPLICATION: OtherApp");
+
+            int spid = agent.Spids()[0];
+            float[] before = agent.Center(spid);
+            agent.Drag(spid, 30, 20);
+            Assert.Equal(new[] { (int)before[0] + 30f, (int)before[1] + 20f }, agent.Center(spid));
+            processing.Join();
+            querying.Join();
+            writer.Disconnect();
+            reader.Disconnect();
+            agent.Close();
+        }
+
+        [Fact]
+        public void ToolbarStopsRestartsSetsTheIntervalAndTogglesThePanels()
+        {
+            HostAgent agent = HostDomain.Create<HostAgent>();
+            agent.Open("sa");
+            agent.Tick();
+            agent.Click("btnStop");
+            Assert.Equal("False", agent.Get("timerGetOnlineStatistics.Enabled"));
+            Assert.Equal("False", agent.Get("btnStop.Enabled"));
+            agent.Click("btnHeartBeat");
+            Assert.Equal("True", agent.Get("timerGetOnlineStatistics.Enabled"));
+            Assert.Empty(agent.Points());
+            agent.Click("secToolStripMenuItem2");
+            Assert.Equal("10000", agent.Get("timerGetOnlineStatistics.Interval"));
+            Assert.Equal("10 sec", agent.Get("menuItems.Text"));
+
+            foreach (string chart in new[] { "btnPhysicalRW", "btnMemoryUsage", "btnCacheHits" })
+                agent.Click(chart);
+            Assert.False(agent.Checked("btnAll"));
+            agent.Click("btnCPU");
+            // with every chart off the chart panel closes and Sessions stays on
+            Assert.Equal("True", agent.Get("splitContainer1.Panel1Collapsed"));
+            agent.Click("btnProcesses");
+            Assert.True(agent.Checked("btnProcesses"));
+            agent.Click("btnAll");
+            Assert.True(new[] { "btnCPU", "btnPhysicalRW", "btnMemoryUsage", "btnCacheHits", "btnProcesses" }.All(agent.Checked));
+            Assert.Equal("False", agent.Get("splitContainer1.Panel1Collapsed"));
+
+            agent.Caption(1, 0);
+            Assert.Equal("True", agent.Get("splitContainer1.Panel2Collapsed"));
+            Assert.True(agent.Checked("btnPhysicalRW"));
+            Assert.False(agent.Checked("btnCPU"));
+            Assert.Equal("False", agent.Get("_cpuActivityChart.Visible"));
+            agent.Caption(1, 1);
+            Assert.True(agent.Checked("btnAll"));
+            agent.Caption(2, 2);
+            Assert.False(agent.Checked("btnMemoryUsage"));
+            Assert.Equal("False", agent.Get("_memoryUsageChart.Visible"));
+            agent.Caption(-1, 0);
+            Assert.Equal("True", agent.Get("splitContainer1.Panel1Collapsed"));
+            agent.Caption(-1, 1);
+            agent.Caption(-1, 2);
+            Assert.Equal("True", agent.Get("splitContainer1.Panel2Collapsed"));
+            agent.Close();
+        }
     }
 }

@@ -144,6 +144,100 @@ namespace Tests
             Zalbemex.DbTools.Plugins.OLAPHeartBeat.AppSettings.HeartBeatSettings.Default.HistoryOnlineGraphics = seconds;
         }
 
+        /// <summary>
+        /// A value along a path of fields and properties from the window, such as
+        /// "splitContainer1.Panel1Collapsed".
+        /// </summary>
+        public string Get(string path)
+        {
+            object value = Window;
+            foreach (string name in path.Split('.'))
+                value = Field(value, name);
+            return Convert.ToString(value);
+        }
+
+        object Sessions
+        {
+            get { return Field(Window, "_onlineStatControl"); }
+        }
+
+        System.Collections.IDictionary Bubbles
+        {
+            get { return (System.Collections.IDictionary)Field(Sessions, "_spidToProcesses"); }
+        }
+
+        public int[] Spids()
+        {
+            return Bubbles.Keys.Cast<int>().ToArray();
+        }
+
+        public float[] Center(int spid)
+        {
+            object bubble = Bubbles[spid];
+            return new[] { (float)Field(bubble, "CenterX"), (float)Field(bubble, "CenterY") };
+        }
+
+        /// <summary>
+        /// Presses the mouse on the bubble's centre, moves it by (dx, dy) and releases it.
+        /// </summary>
+        public void Drag(int spid, int dx, int dy)
+        {
+            float[] c = Center(spid);
+            foreach (string handler in new[] { "MouseDown", "MouseMove", "MouseUp" })
+            {
+                int offset = handler == "MouseDown" ? 0 : 1;
+                Sessions.GetType().GetMethod("OnlineStatControl_" + handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Sessions,
+                    new object[] { Sessions, new MouseEventArgs(MouseButtons.Left, 1, (int)c[0] + dx * offset, (int)c[1] + dy * offset, 0) });
+            }
+        }
+
+        public int RedPixels()
+        {
+            Control sessions = (Control)Sessions;
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(sessions.Width, sessions.Height))
+            {
+                sessions.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, sessions.Width, sessions.Height));
+                int red = 0;
+                for (int x = 0; x < bitmap.Width; x++)
+                    for (int y = 0; y < bitmap.Height; y++)
+                    {
+                        System.Drawing.Color c = bitmap.GetPixel(x, y);
+                        if (c.R > 200 && c.G < 60 && c.B < 60)
+                            red++;
+                    }
+                return red;
+            }
+        }
+
+        /// <summary>
+        /// The session's tooltip, as the sessions view fills it: each group with its items.
+        /// </summary>
+        public string[] Tooltip(int spid)
+        {
+            Zalbemex.DbTools.Plugins.OLAPHeartBeat.AppSettings.HeartBeatSettings.Default.ShowLocks = true;
+            List<KeyValuePair<string, string>> items = (List<KeyValuePair<string, string>>)Plugin.GetType()
+                .GetMethod("GetSpidInfo", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Plugin, new object[] { spid });
+            Zalbemex.DbTools.Plugins.OLAPHeartBeat.Forms.ToolTipForm form = new Zalbemex.DbTools.Plugins.OLAPHeartBeat.Forms.ToolTipForm((PluginBase)Plugin);
+            form.UpdateInformationTree(spid, items);
+            List<string> lines = new List<string>();
+            foreach (TreeNode group in form.Tree.Nodes)
+                foreach (TreeNode item in group.Nodes)
+                    lines.Add(group.Text + "/" + item.Text);
+            return lines.ToArray();
+        }
+
+        /// <summary>
+        /// Clicks the caption button (0 maximize, 2 close) of a chart, or of the sessions view
+        /// when chart is -1.
+        /// </summary>
+        public void Caption(int chart, int imageIndex)
+        {
+            object container = Field(Window, "_chartsContainer");
+            Control owner = chart < 0 ? (Control)Field(Window, "roundedContainerCtrl1") : ((Control[])container.GetType().GetMethod("GetCharts").Invoke(container, null))[chart];
+            owner.Controls.OfType<Button>().First(b => b.ImageIndex == imageIndex && b.Width == 15).PerformClick();
+            Application.DoEvents();
+        }
+
         public void Close()
         {
             Window.Close();
