@@ -106,7 +106,11 @@ namespace Tests
             agent.Tick();
 
             Assert.Equal(2, agent.Spids().Length);
-            Assert.True(agent.RedPixels() > 20);
+            // apart, so that the bubbles don't cover the line between them
+            float[] first = agent.Center(agent.Spids()[0]), second = agent.Center(agent.Spids()[1]);
+            agent.Drag(agent.Spids()[0], 40 - (int)first[0], 40 - (int)first[1]);
+            agent.Drag(agent.Spids()[1], 400 - (int)second[0], 40 - (int)second[1]);
+            Assert.True(agent.RedPixels() > 100);
             string[] types = agent.Spids().Select(s => agent.Tooltip(s).Single(i => i.StartsWith("Locks/DECODED LOCK TYPE"))).OrderBy(t => t).ToArray();
             Assert.Equal(new[] { "Locks/DECODED LOCK TYPE: Read", "Locks/DECODED LOCK TYPE: Write" }, types);
             Assert.Contains(agent.Tooltip(agent.Spids()[0]), i => i.StartsWith("Session/SPID: "));
@@ -167,6 +171,46 @@ namespace Tests
             agent.Caption(-1, 2);
             Assert.Equal("True", agent.Get("splitContainer1.Panel2Collapsed"));
             agent.Close();
+        }
+    
+        [Fact]
+        public void OptionsAreSavedUnderTheRegistryPathAndReadBack()
+        {
+            HostAgent agent = HostDomain.Create<HostAgent>();
+            Assert.Equal(new[] { "7", "False" }, agent.SaveOptions(7, false));
+            Assert.Equal("7", Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Zalbemex\SqlTools\1.0\OLAPHeartBeat").GetValue("RefreshOnlineGraphics"));
+            agent.SaveOptions(2, true);
+        }
+
+        [Fact]
+        public void LockTypesDecodeEachSetBit()
+        {
+            Assert.Equal("None", Zalbemex.DbTools.Plugins.OLAPHeartBeat.LockTypeDecoder.GetLockTypeAsString(0));
+            Assert.Equal("Read, Write", Zalbemex.DbTools.Plugins.OLAPHeartBeat.LockTypeDecoder.GetLockTypeAsString(6));
+            Assert.Equal("Session Lock, Invalid", Zalbemex.DbTools.Plugins.OLAPHeartBeat.LockTypeDecoder.GetLockTypeAsString(129));
+        }
+
+        [Fact]
+        public void TheHostEnablesServiceBrokerWhereItIsOffAndStopsAtAnUnknownDatabase()
+        {
+            string server = StandIns.SqlServer;
+            server = StandIns.AnalysisServices;
+            Zalbemex.DbTools.Common.RecentConnection sa = new Zalbemex.DbTools.Common.RecentConnection { ServerName = StandIns.SqlServer, UserName = "sa" };
+            string name = "Broker" + Guid.NewGuid().ToString("N"), later = name + "Later";
+            using (System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(EvvaVo.DbTools.Plugin.SqlClientTools.Server.GetConnectionString(sa)))
+            {
+                connection.Open();
+                new System.Data.SqlClient.SqlCommand("CREATE DATABASE [" + name + "]", connection).ExecuteNonQuery();
+                new System.Data.SqlClient.SqlCommand("CREATE DATABASE [" + later + "]", connection).ExecuteNonQuery();
+            }
+            System.Diagnostics.Process host = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono",
+                "\"" + System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlToolsEnv.exe") + "\" localhost " + name + " NoSuchDatabase " + later)
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            string output = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+            Assert.Equal(new[] { name + " before: broker disabled", "NoSuchDatabase before: no such database", later + " before: broker disabled",
+                name + " after: broker enabled", "NoSuchDatabase after: no such database", later + " after: broker disabled" }, output.Trim().Split('\n').Select(l => l.Trim()));
+            Assert.NotEqual(0, host.ExitCode);
         }
     }
 }

@@ -238,6 +238,23 @@ namespace Tests
             Application.DoEvents();
         }
 
+        /// <summary>
+        /// Sets the refresh interval and ShowSmiles in the options form, presses OK and reads them
+        /// back from a new settings object.
+        /// </summary>
+        public string[] SaveOptions(int refresh, bool smiles)
+        {
+            using (Zalbemex.DbTools.Plugins.OLAPHeartBeat.Forms.OptionsForm form = new Zalbemex.DbTools.Plugins.OLAPHeartBeat.Forms.OptionsForm())
+            {
+                form.Show();
+                ((NumericUpDown)form.Controls["RefreshOnlineGraphics"]).Value = refresh;
+                ((CheckBox)form.Controls["ShowSmiles"]).Checked = smiles;
+                form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            }
+            Zalbemex.DbTools.Plugins.OLAPHeartBeat.AppSettings.HeartBeatSettings read = new Zalbemex.DbTools.Plugins.OLAPHeartBeat.AppSettings.HeartBeatSettings();
+            return new[] { read.RefreshOnlineGraphics.ToString(), read.ShowSmiles.ToString() };
+        }
+
         public void Close()
         {
             Window.Close();
