@@ -6,7 +6,7 @@ using System.Reflection;
 using Zalbemex.Common;
 using Zalbemex.DbTools.Common;
 using System.Data.SqlClient;
-using Zalbemex.DbTools.Plugin.SqlClientTools;
+using EvvaVo.DbTools.Plugin.SqlClientTools;
 using Zalbemex.Common.Monitoring;
 
 namespace Zalbemex.TrayMonitor.Monitoring
