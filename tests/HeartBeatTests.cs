@@ -6,6 +6,12 @@ namespace Tests
 {
     public class HeartBeatTests
     {
+        public HeartBeatTests()
+        {
+            // a server of its own: the other tests' sessions don't show in the plugin
+            StandIns.RestartAnalysisServices("10.0.1600.22");
+        }
+
         [Fact]
         public void TheHostFindsThePluginAndItsServicesAndOpensThePlugin()
         {
