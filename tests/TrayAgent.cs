@@ -81,14 +81,16 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs the program's Main on its own thread; gives whether it still runs after a moment.
+        /// Runs the program's Main on its own thread; gives whether its window came up.
         /// </summary>
         public bool Start()
         {
             _main = new Thread(() => AppDomain.CurrentDomain.ExecuteAssembly(Program)) { IsBackground = true };
             _main.SetApartmentState(ApartmentState.STA);
             _main.Start();
-            return !_main.Join(3000);
+            for (int i = 0; i < 200 && Window == null && _main.IsAlive; i++)
+                Thread.Sleep(100);
+            return Window != null;
         }
 
         public Zalbemex.TrayMonitor.Form1 Window
@@ -129,7 +131,40 @@ namespace Tests
 
         public void ThrowOnWindow()
         {
-            Window.BeginInvoke(new MethodInvoker(delegate { throw new InvalidOperationException("Something broke"); }));
+            // from a paint of the window, as from any message the window handles
+            OnWindow(w =>
+            {
+                PaintEventHandler broken = null;
+                broken = delegate
+                {
+                    w.Paint -= broken;
+                    throw new InvalidOperationException("Something broke");
+                };
+                w.Paint += broken;
+                w.Invalidate();
+            });
+        }
+
+        /// <summary>
+        /// Reads the SMTP settings again, adds a notification for the server and updates the
+        /// window, as a refresh that found it would.
+        /// </summary>
+        public void Notify(string server, string message)
+        {
+            Type program = typeof(Zalbemex.TrayMonitor.Form1).Assembly.GetType("Zalbemex.TrayMonitor.Program");
+            ((Zalbemex.Common.SmtpManagement.SmtpSettings)program.GetField("_settings", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Load();
+            OnWindow(w =>
+            {
+                Zalbemex.TrayMonitor.Monitoring.RegisteredMonitors.GetServerNotifications(server).AddItem(new Zalbemex.TrayMonitor.Monitoring.NotificationItem { Message = message });
+                w.UpdateWindow();
+            });
+        }
+
+        public string Status()
+        {
+            string status = null;
+            OnWindow(w => status = w.StatusText);
+            return status;
         }
 
         public bool IsRunning
@@ -138,14 +173,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// Calls one of the program's launchers (Utils) on a thread of its own, as a menu does.
+        /// Calls one of the program's launchers (Utils) on the window's thread, as a menu does.
         /// </summary>
         public void Launch(string method)
         {
             Type utils = typeof(Zalbemex.TrayMonitor.Form1).Assembly.GetType("Zalbemex.TrayMonitor.Utils");
             MethodInfo launcher = method == "SendReport" ? utils.GetMethod(method, Type.EmptyTypes) : utils.GetMethod(method);
             object[] args = method == "SendReport" ? null : new object[] { "localhost" };
-            new Thread(() => launcher.Invoke(null, args)) { IsBackground = true }.Start();
+            Window.BeginInvoke(new MethodInvoker(() => launcher.Invoke(null, args)));
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Tests
             storage.Save(@"Software\EvvaVo\EvvaVoUI\1.0\RecentServers");
             string[] rows = TrayAgent.Running.RefreshAndRead();
             Assert.Equal(new[] { "Error |  | Could not check optimization requests. Error: Run SQL Accelerator before using EvvaVo Monitor",
-                "Error | Error | Run SQL Accelerator before using EvvaVo Monitor", "2 server(s) to monitor; SMTP is not set" }, rows);
+                "Error | Error | Run SQL Accelerator before using EvvaVo Monitor", "2 server(s) to monitor" }, rows.Select(r => r.Split(';')[0]));
             Assert.Equal(new[] { "srv01", "srv02" }, RegisteredMonitors.Servers.Select(s => s.ServerName));
         }
 
@@ -58,6 +58,106 @@ namespace Tests
                 Assert.Equal(42, again.LastDeadlockId);
                 Assert.Equal(name, again.ServerName);
             }
+        }
+    
+        [Fact]
+        public void LaunchersSayWhatIsMissingStartTheHostAndReportTheReportsExitCode()
+        {
+            TrayAgent tray = TrayAgent.Running;
+            string[] missing = { "StartEvvaVo", "StartDeadlockDetector", "SendReport" };
+            foreach (string launcher in missing)
+                tray.Launch(launcher);
+            Assert.True(Wait(() => tray.Messages().Length >= 3));
+            Assert.Superset(new System.Collections.Generic.HashSet<string> {
+                @"EvvaVo Monitor: Could not start SQL Accelerator: SQL Accelerator folder (..\EvvaVo Accelerator) not found.",
+                @"EvvaVo Monitor: Could not start SQL Deadlock Detector: SQL Deadlock Detector folder (..\DeadlockDetector) not found.",
+                @"EvvaVo Monitor: Could not start SQL Accelerator: SQL Accelerator folder (..\EvvaVo) not found." }, new System.Collections.Generic.HashSet<string>(tray.Messages()));
+
+            tray.Launch("StartHeartBeat");
+            Assert.True(Wait(() => HostProcesses().Length > 0));
+            foreach (int pid in HostProcesses())
+                Process.GetProcessById(pid).Kill();
+
+            string companion = Path.Combine(Out, "EvvaVo Accelerator");
+            Directory.CreateDirectory(companion);
+            try
+            {
+                File.WriteAllText(Path.Combine(companion, "EvvaVoUI.exe"), "#!/bin/sh\n[ \"$1\" = genReport ] && exit 3\nexit 0\n");
+                Process.Start("chmod", "+x \"" + Path.Combine(companion, "EvvaVoUI.exe") + "\"").WaitForExit();
+                int before = tray.Messages().Length;
+                tray.Launch("SendReport");
+                Assert.True(Wait(() => tray.Messages().Length > before));
+                Assert.Equal("EvvaVo Monitor: Error generating or sending report. Error code: 3", tray.Messages().Last());
+            }
+            finally
+            {
+                Directory.Delete(companion, true);
+            }
+        }
+
+        static int[] HostProcesses()
+        {
+            return Directory.GetDirectories("/proc").Select(d => Path.GetFileName(d)).Where(n => n.All(char.IsDigit))
+                .Where(n => { try { return File.ReadAllText("/proc/" + n + "/cmdline").Contains("SqlToolsEnv.exe"); } catch (IOException) { return false; } catch (UnauthorizedAccessException) { return false; } })
+                .Select(int.Parse).ToArray();
+        }
+
+        static bool Wait(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                System.Threading.Thread.Sleep(100);
+            return condition();
+        }
+
+        [Fact]
+        public void NewNotificationsAreMailedWhenSmtpIsSet()
+        {
+            TrayAgent tray = TrayAgent.Running;
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Zalbemex\SqlTools\1.0\Smtp"))
+                key.DeleteValue("Host", false);
+            tray.Notify("srv09", "Unsent " + Guid.NewGuid());
+            Assert.Contains("SMTP is not set", tray.Status());
+
+            Process smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l localhost:25 -c aiosmtpd.handlers.Debugging")
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            try
+            {
+                System.Threading.Thread.Sleep(1500);
+                Type encryption = typeof(ServerMonitorData).Assembly.GetType("Zalbemex.Common.EncryptionServices");
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Zalbemex\SqlTools\1.0\Smtp"))
+                {
+                    key.SetValue("Host", "localhost");
+                    key.SetValue("UserName", "monitor@localhost");
+                    key.SetValue("Password", encryption.GetMethod("EncryptTextToBase64", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "secret" }));
+                    key.SetValue("Recipients", "dba@localhost;ops@localhost");
+                }
+                string message = "Deadlock found " + Guid.NewGuid();
+                tray.Notify("srv09", message);
+                Assert.Contains("notifications are mailed to dba@localhost;ops@localhost", tray.Status());
+                System.Threading.Thread.Sleep(2000);
+            }
+            finally
+            {
+                smtp.Kill();
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Zalbemex\SqlTools\1.0\Smtp"))
+                    key.DeleteValue("Host", false);
+            }
+            string mail = smtp.StandardOutput.ReadToEnd();
+            Assert.Contains("To: dba@localhost, ops@localhost", mail);
+            Assert.Contains("Subject: EvvaVo Monitor: ", mail);
+            Assert.Contains("<b>srv09</b>: Deadlock found", mail);
+            Assert.DoesNotContain("Unsent", mail);
+        }
+
+        [Fact]
+        public void AnExceptionOnTheWindowShowsAsAWarningAndTheProgramGoesOn()
+        {
+            TrayAgent tray = TrayAgent.Running;
+            int before = tray.Messages().Length;
+            tray.ThrowOnWindow();
+            Assert.True(Wait(() => tray.Messages().Length > before));
+            Assert.Equal("EvvaVo Monitor: Something broke", tray.Messages().Last());
+            Assert.True(tray.IsRunning);
         }
     }
 }
