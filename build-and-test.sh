@@ -16,13 +16,14 @@ cp "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/n
 cp "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.runner.*.dll out/tests/
 # The run ends once the runner has printed its summary: a program under test that leaves a
 # thread behind must not hold the build.
+: > out/tests/summary.txt
 setsid xvfb-run -a mono out/tests/xunit.console.exe out/tests/Tests.dll -noshadow > out/tests/summary.txt 2>&1 &
 runner=$!
 tail -f out/tests/summary.txt --pid=$runner &
 until grep -q "Tests  Total:" out/tests/summary.txt || ! kill -0 $runner 2>/dev/null; do sleep 1; done
 for i in $(seq 1 15); do kill -0 $runner 2>/dev/null || break; sleep 1; done
-kill -- -$runner 2>/dev/null
-pkill -f "out/tests/../stubs/" 2>/dev/null
+kill -- -$runner 2>/dev/null || true
+pkill -f "out/tests/../stubs/" 2>/dev/null || true
 sleep 1
 # The closing line in the plain form: "N passed, N failed".
 awk -F'[:,]' '/Tests  Total:/ { t=$2; e=$4; f=$6; s=$8; printf "%d passed, %d failed, %d skipped\n", t-e-f-s, e+f, s }' out/tests/summary.txt
