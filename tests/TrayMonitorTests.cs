@@ -65,9 +65,10 @@ namespace Tests
         {
             TrayAgent tray = TrayAgent.Running;
             string[] missing = { "StartEvvaVo", "StartDeadlockDetector", "SendReport" };
+            int shown = tray.Messages().Length;
             foreach (string launcher in missing)
                 tray.Launch(launcher);
-            Assert.True(Wait(() => tray.Messages().Length >= 3));
+            Assert.True(Wait(() => tray.Messages().Length >= shown + 3));
             Assert.Superset(new System.Collections.Generic.HashSet<string> {
                 @"EvvaVo Monitor: Could not start SQL Accelerator: SQL Accelerator folder (..\EvvaVo Accelerator) not found.",
                 @"EvvaVo Monitor: Could not start SQL Deadlock Detector: SQL Deadlock Detector folder (..\DeadlockDetector) not found.",
