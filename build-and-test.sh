@@ -22,8 +22,8 @@ runner=$!
 tail -f out/tests/summary.txt --pid=$runner &
 until grep -q "Tests  Total:" out/tests/summary.txt || ! kill -0 $runner 2>/dev/null; do sleep 1; done
 for i in $(seq 1 15); do kill -0 $runner 2>/dev/null || break; sleep 1; done
+# the runner's process group holds every program that the tests started
 kill -- -$runner 2>/dev/null || true
-pkill -f "out/tests/../stubs/" 2>/dev/null || true
 sleep 1
 # The closing line in the plain form: "N passed, N failed".
 awk -F'[:,]' '/Tests  Total:/ { t=$2; e=$4; f=$6; s=$8; printf "%d passed, %d failed, %d skipped\n", t-e-f-s, e+f, s }' out/tests/summary.txt

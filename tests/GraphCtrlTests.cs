@@ -100,7 +100,9 @@ namespace Tests
                 if (c is HScrollBar)
                     bar = (HScrollBar)c;
             Assert.True(bar.Maximum > 0);
-            Helpers.Call(ctrl, "hScrollBar1_Scroll", bar, new ScrollEventArgs(ScrollEventType.SmallIncrement, 0, 2));
+            // two steps of the bar: 5 px each
+            Helpers.Call(bar, "SmallIncrement");
+            Helpers.Call(bar, "SmallIncrement");
             Assert.Equal(new PointF(50, 100), graph.Nodes[0].Location);
             Assert.Equal(new PointF(1490, 100), graph.Nodes[1].Location);
             ctrl.FindForm().Close();

@@ -69,6 +69,31 @@ namespace Tests
         }
 
         [Fact]
+        public void GroupedChartsShowTheLocalTimeAsTheOthersDo()
+        {
+            HostAgent agent = HostDomain.Create<HostAgent>();
+            agent.UseZone("Asia/Tokyo");
+            try
+            {
+                agent.Open("sa");
+                Microsoft.AnalysisServices.Server other = OtherClient();
+                agent.Click("btnGroupBySPID");
+                // rows of the sessions from the third point on
+                agent.Tick();
+                agent.Tick();
+                agent.Tick();
+                Assert.InRange(agent.HoursBehind(0), 0, 0.1);
+                Assert.InRange(agent.HoursBehind(2), 0, 0.1);
+                other.Disconnect();
+                agent.Close();
+            }
+            finally
+            {
+                agent.UseZone(null);
+            }
+        }
+
+        [Fact]
         public void AVersion9ServerGetsTheCpuChartOnly()
         {
             StandIns.RestartAnalysisServices("9.0.1399.0");
@@ -158,13 +183,14 @@ namespace Tests
             Assert.True(new[] { "btnCPU", "btnPhysicalRW", "btnMemoryUsage", "btnCacheHits", "btnProcesses" }.All(agent.Checked));
             Assert.Equal("False", agent.Get("splitContainer1.Panel1Collapsed"));
 
-            agent.Caption(1, 0);
+            agent.Caption(0, 0);
             Assert.Equal("True", agent.Get("splitContainer1.Panel2Collapsed"));
-            Assert.True(agent.Checked("btnPhysicalRW"));
-            Assert.False(agent.Checked("btnCPU"));
-            Assert.Equal("False", agent.Get("_cpuActivityChart.Visible"));
-            agent.Caption(1, 1);
+            Assert.True(agent.Checked("btnCPU"));
+            Assert.False(agent.Checked("btnPhysicalRW"));
+            Assert.Equal("False", agent.Get("_readsWritesChart.Visible"));
+            agent.Caption(0, 1);
             Assert.True(agent.Checked("btnAll"));
+            Assert.Equal("True", agent.Get("_readsWritesChart.Visible"));
             agent.Caption(2, 2);
             Assert.False(agent.Checked("btnMemoryUsage"));
             Assert.Equal("False", agent.Get("_memoryUsageChart.Visible"));
@@ -180,9 +206,11 @@ namespace Tests
         public void OptionsAreSavedUnderTheRegistryPathAndReadBack()
         {
             HostAgent agent = HostDomain.Create<HostAgent>();
-            Assert.Equal(new[] { "7", "False" }, agent.SaveOptions(7, false));
+            Assert.Equal(new[] { "7", "False" }, agent.SaveOptions("7", false));
             Assert.Equal("7", Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Zalbemex\SqlTools\1.0\OLAPHeartBeat").GetValue("RefreshOnlineGraphics"));
-            agent.SaveOptions(2, true);
+            // the refresh interval is 1 second at least
+            Assert.NotEqual("0", agent.SaveOptions("0", false)[0]);
+            agent.SaveOptions("2", true);
         }
 
         [Fact]

@@ -139,6 +139,27 @@ namespace Tests
             return (bool)Field(Field(Window, button), "Checked");
         }
 
+        /// <summary>
+        /// Sets this domain's local time zone (TZ), as a machine in that zone has it; null goes
+        /// back to the machine's own.
+        /// </summary>
+        public void UseZone(string zone)
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
+
+        /// <summary>
+        /// Hours from the newest time on the chart's series to the local time now.
+        /// </summary>
+        public double HoursBehind(int chart)
+        {
+            object container = Field(Window, "_chartsContainer");
+            Dundas.Charting.WinControl.Chart[] charts = (Dundas.Charting.WinControl.Chart[])container.GetType().GetMethod("GetCharts").Invoke(container, null);
+            double newest = charts[chart].Series.SelectMany(s => (List<double>)Field(s, "XValues")).Max();
+            return (DateTime.Now - DateTime.FromOADate(newest)).TotalHours;
+        }
+
         public void SetHistory(int seconds)
         {
             Zalbemex.DbTools.Plugins.OLAPHeartBeat.AppSettings.HeartBeatSettings.Default.HistoryOnlineGraphics = seconds;
@@ -239,15 +260,16 @@ namespace Tests
         }
 
         /// <summary>
-        /// Sets the refresh interval and ShowSmiles in the options form, presses OK and reads them
+        /// Types the refresh interval, sets ShowSmiles in the options form, presses OK and reads them
         /// back from a new settings object.
         /// </summary>
-        public string[] SaveOptions(int refresh, bool smiles)
+        public string[] SaveOptions(string refresh, bool smiles)
         {
             using (Zalbemex.DbTools.Plugins.OLAPHeartBeat.Forms.OptionsForm form = new Zalbemex.DbTools.Plugins.OLAPHeartBeat.Forms.OptionsForm())
             {
                 form.Show();
-                ((NumericUpDown)form.Controls["RefreshOnlineGraphics"]).Value = refresh;
+                // typed, as a user does
+                form.Controls["RefreshOnlineGraphics"].Text = refresh;
                 ((CheckBox)form.Controls["ShowSmiles"]).Checked = smiles;
                 form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
             }

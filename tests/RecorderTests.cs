@@ -54,6 +54,8 @@ namespace Tests
             BITraceRecorderServiceClient.StopService();
             Assert.True(Until(() => BITraceRecorderServiceClient.Status == ServiceState.SERVICE_STOPPED, 30));
             Assert.True(ServiceInstaller.ServiceIsInstalled("BITraceRecorderService"));
+            // stopping a stopped service does nothing
+            ServiceInstaller.StopService("BITraceRecorderService");
             // installed: starting it again only starts it
             BITraceRecorderServiceClient.StartService();
             Assert.True(Until(() => BITraceRecorderServiceClient.IsRunning, 30));
@@ -76,7 +78,7 @@ namespace Tests
             options.RepositoryConnection = RepositoryTable();
             ITrace trace = manager.StartNewTrace(options);
             Assert.StartsWith("longrun_", trace.ID);
-            Assert.Contains(manager.GetServerSideTraces(), t => t.ID == trace.ID);
+            Assert.Single(manager.GetServerSideTraces(), t => t.ID == trace.ID);
             Assert.Equal(TraceState.Active, manager.GetTraceState(trace));
 
             OtherClientQueries(3);
@@ -94,10 +96,21 @@ namespace Tests
 
             manager.DeleteTrace(trace);
             Assert.DoesNotContain(AnalysisServicesTraceServer.Service.GetBackgroundTraces(Olap), t => t.ID == trace.ID);
+            Assert.Null(new AnalysisServicesClient(Olap).GetServerTrace(trace.ID));
             // a trace the caller marked deleted answers locally
             trace.TraceState = TraceState.Deleted;
             Assert.Equal(TraceState.Deleted, manager.GetTraceState(trace));
             Assert.Equal(TraceState.Deleted, manager.GetTraceProperties(trace).State);
+
+            // to a log file, without a repository
+            TraceStartOptions toFile = Options(Path.Combine(Folder, "background.trc"), "QueryBegin");
+            toFile.BackgroundMode = true;
+            ITrace fileTrace = manager.StartNewTrace(toFile);
+            OtherClientQueries(1);
+            Assert.True(Until(() => File.Exists(toFile.TraceFileName) && File.ReadAllText(toFile.TraceFileName).Contains("SELECT {} ON 0 FROM [Sales]")));
+            manager.DeleteTrace(fileTrace);
+            // the server's error reaches the client
+            Assert.Throws<Microsoft.AnalysisServices.AmoException>(() => AnalysisServicesTraceServer.Service.GetBackgroundTraces(new RecentConnection { ServerName = "localhost:1" }));
         }
     }
 }

@@ -77,6 +77,20 @@ namespace Tests
         }
 
         [Fact]
+        public void AStateQueryReadsTheServersStateAfterItsStopTime()
+        {
+            AnalysisServicesTraceManagerBase manager = Manager();
+            TraceStartOptions options = Options(Path.Combine(Folder, "g.trc"), "QueryBegin");
+            options.EndTime = DateTime.Now.AddSeconds(1);
+            ITrace trace = manager.StartNewTrace(options);
+            Assert.Equal(TraceState.Active, manager.GetTraceState(trace));
+            Thread.Sleep(1500);
+            OtherClientQueries(1);
+            Assert.Equal(TraceState.Stopped, manager.GetTraceState(trace));
+            manager.DeleteTrace(trace);
+        }
+
+        [Fact]
         public void DeletesAndDetachesTracesAndGivesTheirProperties()
         {
             AnalysisServicesTraceManagerBase manager = Manager();
@@ -101,6 +115,11 @@ namespace Tests
             ITrace elsewhere = other.StartNewTrace(Options(Path.Combine(Folder, "d.trc"), "QueryBegin"));
             manager.DeleteTrace(elsewhere.Name.ToUpperInvariant());
             Assert.Null(new AnalysisServicesClient(Olap).GetServerTrace(elsewhere.ID));
+            // and by its id
+            NextSecond();
+            ITrace byId = other.StartNewTrace(Options(Path.Combine(Folder, "d2.trc"), "QueryBegin"));
+            other.DeleteTrace(byId.ID);
+            Assert.Null(new AnalysisServicesClient(Olap).GetServerTrace(byId.ID));
 
             manager.DeleteTrace(kept);
             Assert.Empty(manager.Traces);
@@ -168,7 +187,7 @@ namespace Tests
             TraceManagerBase manager = new TraceManagerBase(Olap, Folder);
             DateTime now = DateTime.Now;
             manager.Traces.AddRange(new[] { Detached("today", now.Date.AddMinutes(1)), Detached("month", now.AddDays(-40)),
-                Detached("older", now.AddDays(-100)), Detached("scheduled", now.AddDays(1), TraceState.Scheduled), Detached("tomorrow", now.AddDays(1)) });
+                Detached("older", now.AddDays(-100)), Detached("scheduled", now.AddDays(1), TraceState.Starting), Detached("tomorrow", now.AddDays(1)) });
             List<string> titles;
             List<List<ITrace>> lists;
             manager.PrepareTimeRanges(out titles, out lists);

@@ -129,6 +129,14 @@ namespace Tests
             return rows.ToArray();
         }
 
+        /// <summary>
+        /// The servers the program's monitors hold, read in its own app domain.
+        /// </summary>
+        public string[] Servers()
+        {
+            return Zalbemex.TrayMonitor.Monitoring.RegisteredMonitors.Servers.Select(s => s.ServerName).ToArray();
+        }
+
         public void ThrowOnWindow()
         {
             // from a paint of the window, as from any message the window handles

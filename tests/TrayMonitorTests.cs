@@ -34,7 +34,7 @@ namespace Tests
             string[] rows = TrayAgent.Running.RefreshAndRead();
             Assert.Equal(new[] { "Error |  | Could not check optimization requests. Error: Run SQL Accelerator before using EvvaVo Monitor",
                 "Error | Error | Run SQL Accelerator before using EvvaVo Monitor", "2 server(s) to monitor" }, rows.Select(r => r.Split(';')[0]));
-            Assert.Equal(new[] { "srv01", "srv02" }, RegisteredMonitors.Servers.Select(s => s.ServerName));
+            Assert.Equal(new[] { "srv01", "srv02" }, TrayAgent.Running.Servers());
         }
 
         [Fact]
@@ -96,10 +96,23 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The hosts that this test process started: its children running SqlToolsEnv.exe.
+        /// </summary>
         static int[] HostProcesses()
         {
+            string self = Process.GetCurrentProcess().Id.ToString();
             return Directory.GetDirectories("/proc").Select(d => Path.GetFileName(d)).Where(n => n.All(char.IsDigit))
-                .Where(n => { try { return File.ReadAllText("/proc/" + n + "/cmdline").Contains("SqlToolsEnv.exe"); } catch (IOException) { return false; } catch (UnauthorizedAccessException) { return false; } })
+                .Where(n =>
+                {
+                    try
+                    {
+                        string stat = File.ReadAllText("/proc/" + n + "/stat");
+                        return stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1] == self && File.ReadAllText("/proc/" + n + "/cmdline").Contains("SqlToolsEnv.exe");
+                    }
+                    catch (IOException) { return false; }
+                    catch (UnauthorizedAccessException) { return false; }
+                })
                 .Select(int.Parse).ToArray();
         }
 

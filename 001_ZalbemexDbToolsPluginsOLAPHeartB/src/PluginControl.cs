@@ -384,8 +384,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 
         private void RefreshGraphs()
         {
-            // The X column for the ungrouped series is Time when UseUniversalTime is set and
-            // LocalTime otherwise.
+            // The X column is Time when UseUniversalTime is set and LocalTime otherwise.
             string TIMEFIELD = "Time";
             if (!HeartBeatSettings.Default.UseUniversalTime)
             {
@@ -427,8 +426,8 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                         }
                     }
                     // The cross-tab builds its series from the reader, so they can be styled only
-                    // after binding. Its X column is always Time, whatever TIMEFIELD holds.
-                    _cpuActivityChart.chart.DataBindCrossTab(_plugin.Data.CreateDataReader(), GroupByField, "Time", "CPU", String.Empty);
+                    // after binding.
+                    _cpuActivityChart.chart.DataBindCrossTab(_plugin.Data.CreateDataReader(), GroupByField, TIMEFIELD, "CPU", String.Empty);
                     for (int i = 0; i < _cpuActivityChart.chart.Series.Count; i++)
                     {
                         _cpuActivityChart.chart.Series[i].Type = SeriesChartType.Line;
@@ -466,7 +465,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                             _memoryUsageChart.chart.Titles.RemoveAt(1);
                         }
                     }
-                    _memoryUsageChart.chart.DataBindCrossTab(_plugin.Data.CreateDataReader(), GroupByField, "Time", "Memory", String.Empty);
+                    _memoryUsageChart.chart.DataBindCrossTab(_plugin.Data.CreateDataReader(), GroupByField, TIMEFIELD, "Memory", String.Empty);
                     for (int i = 0; i < _memoryUsageChart.chart.Series.Count; i++)
                     {
                         _memoryUsageChart.chart.Series[i].Type = SeriesChartType.Line;
@@ -648,6 +647,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                 if (btnMemoryUsage.Visible) btnMemoryUsage.Checked = true;
                 if (btnPhysicalRW.Visible) btnPhysicalRW.Checked = true;
                 if (btnCPU.Visible) btnCPU.Checked = true;
+                _chartsContainer.ShowCharts(btnCPU.Checked, btnPhysicalRW.Checked, btnMemoryUsage.Checked, btnCacheHits.Checked);
             }
         }
 

@@ -32,6 +32,8 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
 					var serviceTraces = AnalysisServicesTraceServer.Service.GetBackgroundTraces(_conn);
 					for (int i = 0; i < serviceTraces.Count; i++)
 					{
+						// the service's own copy replaces the server's entry of the same trace
+						res.RemoveAll(t => t.ID == serviceTraces[i].ID);
 						res.Add(serviceTraces[i]);
 					}
 				}

@@ -138,8 +138,8 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
 			var serverTraces = _client.GetServerTraces();
 			for (int i = 0; i < serverTraces.Count; i++)
 			{
-				// Names are compared case-insensitively, and only the first match is deleted.
-				if (string.Compare(serverTraces[i].Name, traceName, true) == 0)
+				// Names and IDs are compared case-insensitively, and only the first match is deleted.
+				if (string.Compare(serverTraces[i].Name, traceName, true) == 0 || string.Compare(serverTraces[i].ID, traceName, true) == 0)
 				{
 					DeleteTrace(serverTraces[i]);
 					break;

@@ -145,12 +145,10 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
         public static object GetServerTraceObject(object server, string traceId, string traceName, bool create)
         {
             object traces = Get(server, "Traces");
-            object trace = Call(traces, "Find", traceId);
-            if (trace == null && !create)
-            {
+            // a lookup reads the server's current traces and their states
+            if (!create)
                 Call(server, "Refresh");
-                trace = Call(traces, "Find", traceId);
-            }
+            object trace = Call(traces, "Find", traceId);
             if (trace == null && create)
                 trace = Call(traces, "Add", string.IsNullOrEmpty(traceName) ? traceId : traceName, traceId);
             return trace;

@@ -17,7 +17,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
         Deleted,
         Unknown,
         UnknownState,
-        Scheduled,
+        Scheduled = Starting,
     }
 
     /// <summary>

@@ -130,6 +130,8 @@ namespace Zalbemex.TraceAnalyzer.Common
         {
             WithService(serviceName, delegate(IntPtr service)
             {
+                if (Status(service) == ServiceState.SERVICE_STOPPED)
+                    return;
                 SERVICE_STATUS status = new SERVICE_STATUS();
                 if (!ControlService(service, SERVICE_CONTROL_STOP, ref status))
                     throw new Win32Exception(Marshal.GetLastWin32Error(), "Could not stop the service " + serviceName + ".");

@@ -1,8 +1,8 @@
 // Example: the trace library over an Analysis Services server. It lists the server's databases,
 // starts a trace from the Default template (to a log file, or to a repository table on a SQL
 // Server), prints the events it receives, then pauses, restarts, stops, lists, saves, loads and
-// deletes it.
-// Usage: TraceConsole.exe <host:port> <seconds> [<SQL Server data source> <repository database>]
+// deletes it. With "background" last, the trace runs in the recorder service.
+// Usage: TraceConsole.exe <host:port> <seconds> [<SQL Server data source> <repository database>] [background]
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -22,7 +22,7 @@ namespace TraceConsole
     {
         public ITraceManager CreateTraceManager(RecentConnection serverConn)
         {
-            return new AnalysisServicesTraceManagerBase(serverConn, Path.GetTempPath(), SqlAnalysisServicesTraceSchema.Default);
+            return new AnalysisServicesClientTraceManager(serverConn, Path.GetTempPath(), SqlAnalysisServicesTraceSchema.Default);
         }
     }
 
@@ -30,6 +30,9 @@ namespace TraceConsole
     {
         static void Main(string[] args)
         {
+            bool background = args[args.Length - 1] == "background";
+            if (background)
+                Array.Resize(ref args, args.Length - 1);
             RecentConnection olap = new RecentConnection { ServerName = args[0] };
             AnalysisServicesClient client = new AnalysisServicesClient(olap, SqlAnalysisServicesTraceSchema.Default);
             foreach (Database database in client.GetDatabases())
@@ -47,6 +50,7 @@ namespace TraceConsole
             TraceTemplate template = AnalysisServicesTraceTemplates.GetTemplate("Default");
             TraceStartOptions options = new TraceStartOptions();
             options.TraceName = "TraceConsole " + DateTime.Now.ToString("HH:mm:ss");
+            options.BackgroundMode = background;
             foreach (string eventName in template.Events)
                 options.TraceEvents.Add(eventName, new List<string>(template.Columns));
             options.TraceColumns.AddRange(new[] { "EventClass", "EventSubclass", "TextData", "ApplicationName", "NTUserName", "StartTime", "Duration", "CPUTime" });

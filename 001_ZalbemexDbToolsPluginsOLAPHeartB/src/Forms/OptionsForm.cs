@@ -34,7 +34,8 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Forms
                 else
                 {
                     Controls.Add(new Label { Text = names[0].Name, Left = 10, Top = top + 3, Width = 160 });
-                    editor = new NumericUpDown { Minimum = 0, Maximum = 100000, Value = (int)value, Left = 170, Width = 90 };
+                    // the refresh interval is in seconds; below 1 the timer throws
+                    editor = new NumericUpDown { Minimum = property.Name == "RefreshOnlineGraphics" ? 1 : 0, Maximum = 100000, Value = (int)value, Left = 170, Width = 90 };
                 }
                 if (editor is CheckBox)
                     editor.Left = 10;

@@ -98,7 +98,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
       if (_serverSide)
       {
         DataTable table = null;
-        SqlDataAdapter adapter = WriterHelpers.CreateTraceDataAdapter(options.RepositoryConnection, SqlAnalysisServicesTraceSchema.Default, options.TraceColumns, out table);
+        SqlDataAdapter adapter = options.RepositoryConnection == null ? null : WriterHelpers.CreateTraceDataAdapter(options.RepositoryConnection, SqlAnalysisServicesTraceSchema.Default, options.TraceColumns, out table);
 
 
         ITraceManager manager = TraceManagers.GetTraceManager(olapConnection);

@@ -335,7 +335,7 @@ namespace EvvaVo.DbTools.Controls.GraphControl
             _lockRefreshScroll = true;
             try
             {
-                int offset = (e.OldValue - e.NewValue) * SCROLL_COEFF_X;
+                int offset = (hScrollBar1.Value - e.NewValue) * SCROLL_COEFF_X;
                 // lockLocationChanged stops a separate panel repaint for each node. One Refresh
                 // follows in the finally block.
                 foreach (Control ctrl in this.panelDraw.Controls)
@@ -364,7 +364,7 @@ namespace EvvaVo.DbTools.Controls.GraphControl
             _lockRefreshScroll = true;
             try
             {
-                int offset = (e.OldValue - e.NewValue) * SCROLL_COEFF_Y;
+                int offset = (vScrollBar1.Value - e.NewValue) * SCROLL_COEFF_Y;
                 foreach (Control ctrl in this.panelDraw.Controls)
                 {
                     (ctrl as GraphNodeCtrlBase).lockLocationChanged = true;

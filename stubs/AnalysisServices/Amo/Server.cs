@@ -9,9 +9,15 @@ using System.Xml;
 
 namespace Microsoft.AnalysisServices
 {
+    [Serializable]
     public class AmoException : Exception
     {
         public AmoException(string message) : base(message)
+        {
+        }
+
+        protected AmoException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            : base(info, context)
         {
         }
     }
