@@ -52,6 +52,32 @@ namespace Tests
         }
 
         [Fact]
+        public void RoundedPanelPaintsAStripAsPartOfTheWholePanel()
+        {
+            RoundedPanel panel = new RoundedPanel();
+            panel.SetBounds(0, 0, 200, 60);
+            Bitmap whole = Helpers.Render(panel);
+            Bitmap strip = (Bitmap)whole.Clone();
+            Rectangle area = new Rectangle(80, 0, 40, 60);
+            using (Graphics g = Graphics.FromImage(strip))
+            {
+                g.SetClip(area);
+                Helpers.Call(panel, "OnPaint", new PaintEventArgs(g, area));
+            }
+            Assert.Equal(0, CountDifferences(whole, strip, area));
+        }
+
+        static int CountDifferences(Bitmap a, Bitmap b, Rectangle area)
+        {
+            int count = 0;
+            for (int x = area.Left; x < area.Right; x++)
+                for (int y = area.Top; y < area.Bottom; y++)
+                    if (a.GetPixel(x, y) != b.GetPixel(x, y))
+                        count++;
+            return count;
+        }
+
+        [Fact]
         public void DisabledRoundedButtonDrawsGreyText()
         {
             Func<Color, bool> grey = c => c.ToArgb() == SystemColors.GrayText.ToArgb();

@@ -23,11 +23,22 @@ namespace Tests
             return graph;
         }
 
-        static GraphCtrlBase Shown(GraphBase graph)
+        /// <summary>
+        /// Shows its nodes as plain labels, as an override of CreateNodeControl may.
+        /// </summary>
+        class LabelGraphCtrl : GraphCtrlBase
+        {
+            public override Control CreateNodeControl(GraphNode node)
+            {
+                return new Label();
+            }
+        }
+
+        static GraphCtrlBase Shown(GraphBase graph, GraphCtrlBase ctrl = null)
         {
             Form form = new Form();
             form.Size = new Size(700, 450);
-            GraphCtrlBase ctrl = new GraphCtrlBase();
+            ctrl = ctrl ?? new GraphCtrlBase();
             ctrl.Dock = DockStyle.Fill;
             form.Controls.Add(ctrl);
             form.Show();
@@ -105,6 +116,20 @@ namespace Tests
             Helpers.Call(bar, "SmallIncrement");
             Assert.Equal(new PointF(50, 100), graph.Nodes[0].Location);
             Assert.Equal(new PointF(1490, 100), graph.Nodes[1].Location);
+            // the bar dragged to its end shows the far node
+            for (int i = 0; i < 100; i++)
+                Helpers.Call(bar, "LargeIncrement");
+            Assert.True(ctrl.panelDraw.Controls[1].Right <= ctrl.panelDraw.Width, ctrl.panelDraw.Controls[1].Right + " > " + ctrl.panelDraw.Width);
+            ctrl.FindForm().Close();
+
+            // node controls of another kind scroll too
+            ctrl = Shown(Graph(60, 1500), new LabelGraphCtrl());
+            Control far = ctrl.panelDraw.Controls[1];
+            int left = far.Left;
+            foreach (Control c in ctrl.panelDraw.Parent.Controls)
+                if (c is HScrollBar)
+                    Helpers.Call(c, "SmallIncrement");
+            Assert.Equal(left - 5, far.Left);
             ctrl.FindForm().Close();
         }
     }

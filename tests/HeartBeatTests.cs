@@ -13,10 +13,51 @@ namespace Tests
             Assert.Equal(new[] { "Zalbemex.DbTools.Plugins.OLAPHeartBeat.PluginFactory" }, agent.FactoryTypes());
             Assert.Equal(new[] { "SqlToolsEnv.HostDatabaseServices", "True", "SqlToolsEnv.HostApplicationServices" }, agent.ServiceTypes());
             Assert.Equal(new[] { "True", "Open", "True", "Monitoring - localhost" }, agent.Open("sa"));
-            agent.Close();
+            // a closed window no longer follows the plugin's connection
+            Assert.False(agent.CloseAndReconnect());
             Assert.Equal("False", agent.Open("bob")[2]);
             agent.Close();
             Assert.Equal("Monitoring - (Not connected)", agent.CaptionWithoutConnection());
+        }
+
+        static void Compile(string output, string source, params string[] references)
+        {
+            System.CodeDom.Compiler.CompilerParameters parameters = new System.CodeDom.Compiler.CompilerParameters(
+                new[] { "System.dll", "System.Drawing.dll", "System.Configuration.dll", "System.Windows.Forms.dll" }.Concat(references).ToArray(), output);
+            parameters.GenerateExecutable = output.EndsWith(".exe");
+            System.CodeDom.Compiler.CompilerResults results = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(parameters, source);
+            Assert.False(results.Errors.HasErrors, string.Join("\n", results.Errors.Cast<System.CodeDom.Compiler.CompilerError>().Select(e => e.ErrorText)));
+        }
+
+        [Fact]
+        public void TheLoaderAndTheServicesSkipTypesTheyCannotCreate()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "plugins" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            foreach (string dll in System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+                System.IO.File.Copy(dll, System.IO.Path.Combine(folder, System.IO.Path.GetFileName(dll)));
+            string[] framework = new[] { "EvvaVo.DbTools.Plugin.Framework.dll", "Zalbemex.DbTools.Common.dll", "Zalbemex.Licensing.dll", "Zalbemex.DbTools.Plugins.OLAPHeartBeat.dll" }
+                .Select(n => System.IO.Path.Combine(folder, n)).ToArray();
+            // a second copy of the plugin's factory, and a factory that needs a name
+            Compile(System.IO.Path.Combine(folder, "Zalbemex.DbTools.Plugins.Copies.dll"), "public class Copy : Zalbemex.DbTools.Plugins.OLAPHeartBeat.PluginFactory { }"
+                + " public class Named : Zalbemex.DbTools.Plugins.OLAPHeartBeat.PluginFactory { public Named(string name) { } }", framework);
+            // a plugin whose base class lives in an assembly that is not in the folder
+            string missing = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Missing" + Guid.NewGuid().ToString("N") + ".dll");
+            Compile(missing, "public class PluginBase { }");
+            Compile(System.IO.Path.Combine(folder, "Zalbemex.DbTools.Plugins.Broken.dll"), "public class Broken : PluginBase { }", missing);
+            // a host whose service has an abstract base, a derived interface and a subclass
+            Compile(System.IO.Path.Combine(folder, "Host.exe"), "public interface IClock { } public interface ITimer : IClock { } public abstract class ClockBase : IClock { }"
+                + " public class Clock : ClockBase { } public class FastClock : Clock { } public static class Program { public static void Main() {"
+                + " System.Console.WriteLine(EvvaVo.DbTools.Plugin.Framework.ApplicationServices.GetService(typeof(IClock)).GetType().Name);"
+                + " System.Console.WriteLine(new EvvaVo.DbTools.Plugin.Framework.PluginLoader(\"Zalbemex.DbTools.Plugins.*.dll\").PluginFactories.Count); } }", framework);
+
+            System.Diagnostics.Process host = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "Host.exe")
+                { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            string output = host.StandardOutput.ReadToEnd() + host.StandardError.ReadToEnd();
+            host.WaitForExit();
+            System.IO.Directory.Delete(folder, true);
+            System.IO.File.Delete(missing);
+            Assert.Equal(new[] { "Clock", "1" }, output.Trim().Split('\n').Select(l => l.Trim()));
         }
 
         static Microsoft.AnalysisServices.Server OtherClient(string application = "OtherApp")
@@ -58,12 +99,24 @@ namespace Tests
             Assert.DoesNotContain(agent.Charts()[0], t => t.StartsWith("title:No data"));
             Assert.NotEmpty(agent.Charts()[0].Where(t => !t.StartsWith("title:")));
 
+            // a session that comes later first records its counters, then its rates
+            string late = "Late" + Guid.NewGuid().ToString("N");
+            Microsoft.AnalysisServices.Server lateClient = OtherClient(late);
+            lateClient.Execute("PROCESS Inventory");
+            agent.Tick();
+            Assert.DoesNotContain(late, agent.Applications());
+            agent.Tick();
+            Assert.Contains(late, agent.Applications());
+            lateClient.Disconnect();
+
             // points older than the history go
             agent.SetHistory(1);
             System.Threading.Thread.Sleep(1500);
             agent.Tick();
             Assert.Single(agent.Points());
             agent.SetHistory(120);
+            // Stop pressed while a load runs stops the polling
+            Assert.False(agent.StopWhileLoading());
             other.Disconnect();
             agent.Close();
         }
@@ -97,10 +150,12 @@ namespace Tests
         public void AVersion9ServerGetsTheCpuChartOnly()
         {
             StandIns.RestartAnalysisServices("9.0.1399.0");
+            HostAgent agent = HostDomain.Create<HostAgent>();
             try
             {
-                HostAgent agent = HostDomain.Create<HostAgent>();
+                agent.SaveOptions("3", true);
                 agent.Open("sa");
+                Assert.Equal("3000", agent.Get("timerGetOnlineStatistics.Interval"));
                 string[][] charts = agent.Charts();
                 Assert.NotNull(charts[0]);
                 Assert.Null(charts[1]);
@@ -113,6 +168,7 @@ namespace Tests
             }
             finally
             {
+                agent.SaveOptions("2", true);
                 StandIns.RestartAnalysisServices("10.0.1600.22");
             }
         }

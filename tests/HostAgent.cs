@@ -277,6 +277,39 @@ namespace Tests
             return new[] { read.RefreshOnlineGraphics.ToString(), read.ShowSmiles.ToString() };
         }
 
+        /// <summary>
+        /// Closes and disposes the window, connects the plugin again and gives whether the
+        /// closed window asked for a new caption.
+        /// </summary>
+        public bool CloseAndReconnect()
+        {
+            bool updated = false;
+            ((EvvaVo.DbTools.Controls.PluginControlBaseCtrl)Window).CaptionUpdateRequired += delegate { updated = true; };
+            Window.Close();
+            Window.Dispose();
+            ((PluginBase)Plugin).Connection = ((PluginBase)Plugin).Connection;
+            Plugin.Close();
+            return updated;
+        }
+
+        /// <summary>
+        /// One tick whose load the Stop button interrupts; gives whether the timer runs once the
+        /// load has ended.
+        /// </summary>
+        public bool StopWhileLoading()
+        {
+            Window.GetType().GetMethod("timerGetOnlineStatistics_Tick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Window, new object[] { null, null });
+            Click("btnStop");
+            Thread load = (Thread)Field(Window, "_thread");
+            while (load.IsAlive)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Application.DoEvents();
+            return ((System.Windows.Forms.Timer)Field(Window, "timerGetOnlineStatistics")).Enabled;
+        }
+
         public void Close()
         {
             Window.Close();

@@ -84,8 +84,11 @@ namespace Tests
             RecentConnection repository = new RecentConnection { ServerName = StandIns.SqlServer, TableName = "T" };
             DataTable table;
             System.Data.SqlClient.SqlDataAdapter adapter = WriterHelpers.CreateTraceDataAdapter(repository, SqlAnalysisServicesTraceSchema.Default,
+                new List<string> { "EventClass", "TextData", "RowNumber" }, out table);
+            Assert.Equal("INSERT [dbo].[T] ([EventClass], [TextData], [BinaryData]) VALUES (@EventClass, @TextData, @BinaryData)", adapter.InsertCommand.CommandText);
+            adapter = WriterHelpers.CreateTraceDataAdapter(repository, SqlAnalysisServicesTraceSchema.Default,
                 new List<string> { "EventClass", "RowNumber", "TextData" }, out table);
-            Assert.Equal("INSERT [dbo ].[T] ([EventClass], [TextData], [BinaryData]) VALUES (@EventClass, @TextData, @BinaryData)", adapter.InsertCommand.CommandText);
+            Assert.Equal("INSERT [dbo].[T] ([EventClass], [TextData], [BinaryData]) VALUES (@EventClass, @TextData, @BinaryData)", adapter.InsertCommand.CommandText);
             Assert.Equal(new[] { "EventClass", "TextData", "BinaryData" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(typeof(byte[]), table.Columns["BinaryData"].DataType);
 

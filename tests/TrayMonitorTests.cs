@@ -138,16 +138,19 @@ namespace Tests
             {
                 System.Threading.Thread.Sleep(1500);
                 Type encryption = typeof(ServerMonitorData).Assembly.GetType("Zalbemex.Common.EncryptionServices");
+                // a text whose cipher holds byte pairs that are no UTF-16 text
+                object cipher = encryption.GetMethod("EncryptText", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "changeme" });
+                Assert.Equal("changeme", encryption.GetMethod("DecryptText", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new[] { cipher }));
                 using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Zalbemex\SqlTools\1.0\Smtp"))
                 {
                     key.SetValue("Host", "localhost");
                     key.SetValue("UserName", "monitor@localhost");
                     key.SetValue("Password", encryption.GetMethod("EncryptTextToBase64", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "secret" }));
-                    key.SetValue("Recipients", "dba@localhost;ops@localhost");
+                    key.SetValue("Recipients", "dba@localhost;ops@localhost;");
                 }
                 string message = "Deadlock found " + Guid.NewGuid();
                 tray.Notify("srv09", message);
-                Assert.Contains("notifications are mailed to dba@localhost;ops@localhost", tray.Status());
+                Assert.Contains("notifications are mailed to dba@localhost;ops@localhost;", tray.Status());
                 System.Threading.Thread.Sleep(2000);
             }
             finally

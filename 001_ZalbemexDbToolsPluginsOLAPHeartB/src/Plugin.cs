@@ -7,6 +7,7 @@ using Zalbemex.DbTools.Common;
 using System.Data;
 using Zalbemex.DbTools.Plugins.OLAPHeartBeat.Data;
 using System.Threading;
+using System.Runtime.CompilerServices;
 
 namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 {
@@ -110,6 +111,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
         }
         #endregion
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal void ReadOnlineStatistics()
         {
             // Columns are created once, on the first call.
@@ -125,8 +127,8 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                 _heartBeatData.Columns.Add("Memory", typeof(double));
             }
 
-            // Blocks while GetSpidInfo holds the event reset, so the shared tables are not
-            // refilled while it reads them. The event starts signaled.
+            // This method and GetSpidInfo are synchronized on the plugin, so the shared tables are
+            // not refilled while it reads them. The event starts signaled.
             WaitHandle.WaitAll(new WaitHandle[] { _resetEvent });
 
             // The first call creates each table. Later calls pass the existing table back, so the
@@ -249,6 +251,8 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                     {
                         sData = new SessionData(spid);
                         _collectedSessionData.Add(spid, sData);
+                        // A session new to this pass has no baseline yet: it records one first.
+                        hitData = false;
                     }
 
 
@@ -412,9 +416,10 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 
         /// <summary>
         /// Returns name/value pairs prefixed "Session.", "Connection." and "Locks.", with the
-        /// table's own column prefix stripped. The event is reset for the duration to pause
-        /// ReadOnlineStatistics.
+        /// table's own column prefix stripped. The event is reset for the duration, and the method
+        /// is synchronized with ReadOnlineStatistics, which waits until it ends.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal List<KeyValuePair<string, string>> GetSpidInfo(int spid)
         {
             _resetEvent.Reset();

@@ -125,7 +125,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
             {
                 Dundas.Charting.WinControl.Chart chart = charts[i];
                 if (chart == null)
-                    return;
+                    break;
 
                 Button maximizeDiagram = CreateCaptionButton(0);
                 chart.Controls.Add(maximizeDiagram);
@@ -351,10 +351,11 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
             }
             catch
             {
-                // A failed read restarts polling so one error does not stop the charts. Over
-                // remote desktop the timer stays off and the next load comes only from the Refresh
-                // button.
-                if (!_remoteDesktop) timerGetOnlineStatistics.Enabled = true;
+                // A failed read restarts polling, on the UI thread where the timer ticks, so one
+                // error does not stop the charts, unless Stop was pressed meanwhile. Over remote
+                // desktop the timer stays off and the next load comes only from the Refresh button.
+                if (!_remoteDesktop && IsHandleCreated)
+                    BeginInvoke(new MethodInvoker(delegate { timerGetOnlineStatistics.Enabled = btnStop.Enabled; }));
             }
         }
 
@@ -530,9 +531,10 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
             }
             finally
             {
-                // Re-enabled in finally so polling resumes even if binding a chart throws. On
-                // remote desktop it is never re-enabled, which is what makes refresh manual there.
-                if (!_remoteDesktop) timerGetOnlineStatistics.Enabled = true;
+                // Re-enabled in finally so polling resumes even if binding a chart throws, unless
+                // Stop was pressed during the load. On remote desktop it is never re-enabled,
+                // which is what makes refresh manual there.
+                if (!_remoteDesktop && btnStop.Enabled) timerGetOnlineStatistics.Enabled = true;
             }
         }
 
@@ -759,6 +761,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 				// update the timer interval
 				timerGetOnlineStatistics.Interval = HeartBeatSettings.Default.RefreshOnlineGraphics * 1000;
 			}
+			frm.Dispose();
 		}
 
         /// <summary>
@@ -848,6 +851,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
         {
             LegendForm2 form = new LegendForm2();
             form.ShowDialog();
+            form.Dispose();
         }
 
         private void toolStripButton3_Click(object sender, EventArgs e)

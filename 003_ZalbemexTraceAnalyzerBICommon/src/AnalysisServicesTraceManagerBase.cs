@@ -50,11 +50,16 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
 			// form can be shown.
 			if (System.Environment.UserInteractive == true)
 			{
-				Thread thread = new Thread(DoStopThread);
+				// The server's error is kept and thrown here once the dialog closes, as it is
+				// when the stop runs inline.
+				Exception error = null;
+				Thread thread = new Thread(delegate(object t) { try { DoStopThread(t); } catch (Exception ex) { error = ex; } });
 				thread.Start(trace);
 
 				var form = new ProgressForm("Stopping the trace...", thread);
 				form.ShowDialogWithDelay();
+				if (error != null)
+					throw error;
 			}
 			else
 			{

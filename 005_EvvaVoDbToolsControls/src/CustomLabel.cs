@@ -20,7 +20,8 @@ namespace EvvaVo.DbTools.Controls
 			else if(_angle == 270)
 				e.Graphics.TranslateTransform(0, this.ClientSize.Height);
 			e.Graphics.RotateTransform(_angle);
-			e.Graphics.DrawString(this.Text, this.Font, new SolidBrush(this.ForeColor), 0, 0);
+			using (SolidBrush brush = new SolidBrush(this.ForeColor))
+				e.Graphics.DrawString(this.Text, this.Font, brush, 0, 0);
 		}
 
 		private int _angle = 0;

@@ -178,6 +178,8 @@ namespace EvvaVo.DbTools.Controls
             if (disposing)
                 if (components != null)
                     components.Dispose();
+            if (disposing && _plugin != null)
+                _plugin.Connected -= new EventHandler(OnConnected);
             base.Dispose(disposing);
         }
 

@@ -20,7 +20,7 @@ namespace EvvaVo.DbTools.Controls
     /// <summary>
     /// The plugin given here is what Plugin returns; the parameterless constructor leaves it null.
     /// </summary>
-    public PluginInformationalPanelBaseCtrl( IPlugin plugin )
+    public PluginInformationalPanelBaseCtrl( IPlugin plugin ) : this()
     {
       _plugin = plugin ;
     }

@@ -43,7 +43,8 @@ namespace EvvaVo.DbTools.Controls
             Graphics g = pevent.Graphics;
             // Clears the whole client area to BackColor, so the corners outside the rounded ends
             // show that colour.
-            g.FillRectangle(new SolidBrush(BackColor), new Rectangle(0, 0, Width, Height));
+            using (SolidBrush backBrush = new SolidBrush(BackColor))
+                g.FillRectangle(backBrush, new Rectangle(0, 0, Width, Height));
 
             Point leftTop = new Point(arcLength, 0);
             Point rightTop = new Point(Width - arcLength, 0);
@@ -60,13 +61,15 @@ namespace EvvaVo.DbTools.Controls
             Rectangle arcLeft = new Rectangle(new Point(1, 0), new Size(arcLength * 2, Height));
             Rectangle arcRight = new Rectangle(new Point(Width - arcLength * 2 - 1, 0), new Size(arcLength * 2, Height));
 
-            g.FillRectangle(new SolidBrush(backgroundColor), fillRect);
+            SolidBrush fillBrush = new SolidBrush(backgroundColor);
+            g.FillRectangle(fillBrush, fillRect);
 
-            g.FillEllipse(new SolidBrush(backgroundColor), arcLeft);
+            g.FillEllipse(fillBrush, arcLeft);
 
             Rectangle bottomRightArc = arcRight;
             bottomRightArc.X -= arcLength;
-            g.FillEllipse(new SolidBrush(backgroundColor), arcRight);
+            g.FillEllipse(fillBrush, arcRight);
+            fillBrush.Dispose();
 
             SizeF sizeText = g.MeasureString(Text, Font);
 
@@ -77,19 +80,23 @@ namespace EvvaVo.DbTools.Controls
                 textPt.X -= xShift;
 
             // A disabled button draws its text in GrayText, whatever the hover state.
-            g.DrawString(Text, Font, new SolidBrush(Enabled ? textColor : System.Drawing.SystemColors.GrayText), textPt);
+            using (SolidBrush textBrush = new SolidBrush(Enabled ? textColor : System.Drawing.SystemColors.GrayText))
+                g.DrawString(Text, Font, textBrush, textPt);
 
-            g.DrawLine(new Pen(borderColor), leftTop, rightTop);
-            g.DrawLine(new Pen(borderColor), leftBottom, rightBottom);
+            Pen borderPen = new Pen(borderColor);
+            g.DrawLine(borderPen, leftTop, rightTop);
+            g.DrawLine(borderPen, leftBottom, rightBottom);
 
             // GDI+ angles run clockwise from the x axis: 90 to 270 draws the left half, and -90 to
             // 90 the right half.
-            g.DrawArc(new Pen(borderColor), arcLeft, 90, 180);
-            g.DrawArc(new Pen(borderColor), arcRight, -90, 180);
+            g.DrawArc(borderPen, arcLeft, 90, 180);
+            g.DrawArc(borderPen, arcRight, -90, 180);
+            borderPen.Dispose();
         }
 
         protected override void OnMouseEnter(EventArgs e)
         {
+            base.OnMouseEnter(e);
             isHover = true;
 
             backgroundColor = System.Drawing.Color.LightYellow;
@@ -105,6 +112,7 @@ namespace EvvaVo.DbTools.Controls
         /// </summary>
         protected override void OnMouseLeave(EventArgs e)
         {
+            base.OnMouseLeave(e);
             isHover = false;
 
             backgroundColor = System.Drawing.Color.WhiteSmoke;

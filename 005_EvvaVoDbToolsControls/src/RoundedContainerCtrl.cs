@@ -59,7 +59,7 @@ namespace EvvaVo.DbTools.Controls
       PathRegion.AddLine(nPos_x, nHeight - nRadius, nPos_x, nRadius + nPos_y);
 
       // 保存阴影
-      PathShadow = (GraphicsPath)PathRegion.Clone();
+      PathShadow.AddPath(PathRegion, false);
       // Shifting the outline 5 px right and down keeps the shadow inside the 7 px kept free.
       Matrix matrix = new Matrix();
       matrix.Translate(5, 5);
@@ -100,7 +100,18 @@ namespace EvvaVo.DbTools.Controls
 
       e.Graphics.FillPath(gradientRoundedRegionBackBrush, PathUpperburred);
       e.Graphics.FillPath(gradientLowerRegintBackBrush, PathLowerburred);
-      e.Graphics.DrawPath(new Pen(_borderColor), PathRegion);
+      Pen borderPen = new Pen(_borderColor);
+      e.Graphics.DrawPath(borderPen, PathRegion);
+
+      borderPen.Dispose();
+      gradientRegionBackBrush.Dispose();
+      gradientRoundedRegionBackBrush.Dispose();
+      gradientLowerRegintBackBrush.Dispose();
+      matrix.Dispose();
+      PathRegion.Dispose();
+      PathUpperburred.Dispose();
+      PathLowerburred.Dispose();
+      PathShadow.Dispose();
     }
 
     #region Public Properties

@@ -22,7 +22,7 @@ namespace EvvaVo.DbTools.Controls
         Color textColor = System.Drawing.Color.Black;
 
         /// <summary>
-        /// Ends are 42 px wide. A clip under 42 px wide makes fillRect's width negative.
+        /// Ends are 42 px wide. A panel under 42 px wide makes fillRect's width negative.
         /// </summary>
         private int arcLength = 21;
         bool isHover = false;
@@ -35,49 +35,55 @@ namespace EvvaVo.DbTools.Controls
         {
             Graphics g = pevent.Graphics;
 
-            // Every coordinate below is offset from ClipRectangle, not from the client area. The
-            // hover handlers invalidate the whole panel, so after them the clip covers all of it.
-            g.FillRectangle(new SolidBrush(BackColor), pevent.ClipRectangle);
+            // Every coordinate below is offset from the client area, so a paint of a part of the
+            // panel draws the same pixels there as a paint of all of it.
+            using (SolidBrush backBrush = new SolidBrush(BackColor))
+                g.FillRectangle(backBrush, ClientRectangle);
 
-            Point leftTop = new Point(pevent.ClipRectangle.X + arcLength, pevent.ClipRectangle.Y);
-            Point rightTop = new Point(pevent.ClipRectangle.X + pevent.ClipRectangle.Width - arcLength, pevent.ClipRectangle.Y);
-            Point leftBottom = new Point(pevent.ClipRectangle.X + arcLength, pevent.ClipRectangle.Y + pevent.ClipRectangle.Height - 1);
-            Point rightBottom = new Point(pevent.ClipRectangle.X + pevent.ClipRectangle.Width - arcLength, pevent.ClipRectangle.Y + pevent.ClipRectangle.Height - 1);
+            Point leftTop = new Point(ClientRectangle.X + arcLength, ClientRectangle.Y);
+            Point rightTop = new Point(ClientRectangle.X + ClientRectangle.Width - arcLength, ClientRectangle.Y);
+            Point leftBottom = new Point(ClientRectangle.X + arcLength, ClientRectangle.Y + ClientRectangle.Height - 1);
+            Point rightBottom = new Point(ClientRectangle.X + ClientRectangle.Width - arcLength, ClientRectangle.Y + ClientRectangle.Height - 1);
 
             Rectangle fillRect = new Rectangle();
 
             fillRect.Location = leftTop;
-            // For a 200x60 clip at the origin, the fill spans x=21..179 and the ends cover x=1..43
+            // For a 200x60 panel, the fill spans x=21..179 and the ends cover x=1..43
             // and 157..199.
-            fillRect.Width = pevent.ClipRectangle.Width - arcLength * 2;
-            fillRect.Height = pevent.ClipRectangle.Height;
+            fillRect.Width = ClientRectangle.Width - arcLength * 2;
+            fillRect.Height = ClientRectangle.Height;
 
-            Rectangle arcLeft = new Rectangle(new Point(pevent.ClipRectangle.X + 1, pevent.ClipRectangle.Y), new Size(arcLength * 2, pevent.ClipRectangle.Height));
-            Rectangle arcRight = new Rectangle(new Point(pevent.ClipRectangle.X + pevent.ClipRectangle.Width - arcLength * 2 - 1, pevent.ClipRectangle.Y), new Size(arcLength * 2, pevent.ClipRectangle.Height));
+            Rectangle arcLeft = new Rectangle(new Point(ClientRectangle.X + 1, ClientRectangle.Y), new Size(arcLength * 2, ClientRectangle.Height));
+            Rectangle arcRight = new Rectangle(new Point(ClientRectangle.X + ClientRectangle.Width - arcLength * 2 - 1, ClientRectangle.Y), new Size(arcLength * 2, ClientRectangle.Height));
 
-            g.FillRectangle(new SolidBrush(backgroundColor), fillRect);
+            SolidBrush fillBrush = new SolidBrush(backgroundColor);
+            g.FillRectangle(fillBrush, fillRect);
 
-            g.FillEllipse(new SolidBrush(backgroundColor), arcLeft);
+            g.FillEllipse(fillBrush, arcLeft);
 
             Rectangle bottomRightArc = arcRight;
             bottomRightArc.X -= arcLength;
-            g.FillEllipse(new SolidBrush(backgroundColor), arcRight);
+            g.FillEllipse(fillBrush, arcRight);
+            fillBrush.Dispose();
 
             SizeF sizeText = g.MeasureString(Text, Font);
 
-            PointF textPt = new PointF(pevent.ClipRectangle.Location.X + (pevent.ClipRectangle.Width - sizeText.Width) / 2, pevent.ClipRectangle.Location.Y + (pevent.ClipRectangle.Height - sizeText.Height) / 2);
+            PointF textPt = new PointF(ClientRectangle.Location.X + (ClientRectangle.Width - sizeText.Width) / 2, ClientRectangle.Location.Y + (ClientRectangle.Height - sizeText.Height) / 2);
             if (isHover)
                 textPt.X -= xShift;
 
             // Unlike RoundedButton, the text colour does not change when the panel is disabled.
-            g.DrawString(this.Text, Font, new SolidBrush(textColor), textPt);
+            using (SolidBrush textBrush = new SolidBrush(textColor))
+                g.DrawString(this.Text, Font, textBrush, textPt);
 
-            g.DrawLine(new Pen(borderColor), leftTop, rightTop);
-            g.DrawLine(new Pen(borderColor), leftBottom, rightBottom);
+            Pen borderPen = new Pen(borderColor);
+            g.DrawLine(borderPen, leftTop, rightTop);
+            g.DrawLine(borderPen, leftBottom, rightBottom);
 
             // Clockwise GDI+ angles: 90 to 270 is the left half, and -90 to 90 the right half.
-            g.DrawArc(new Pen(borderColor), arcLeft, 90, 180);
-            g.DrawArc(new Pen(borderColor), arcRight, -90, 180);
+            g.DrawArc(borderPen, arcLeft, 90, 180);
+            g.DrawArc(borderPen, arcRight, -90, 180);
+            borderPen.Dispose();
         }
 
         /// <summary>
@@ -86,6 +92,7 @@ namespace EvvaVo.DbTools.Controls
         /// </summary>
         protected override void OnMouseEnter(EventArgs e)
         {
+            base.OnMouseEnter(e);
             isHover = true;
 
             backgroundColor = System.Drawing.Color.LightYellow;
@@ -101,6 +108,7 @@ namespace EvvaVo.DbTools.Controls
         /// </summary>
         protected override void OnMouseLeave(System.EventArgs e)
         {
+            base.OnMouseLeave(e);
             isHover = false;
 
             backgroundColor = System.Drawing.Color.WhiteSmoke;

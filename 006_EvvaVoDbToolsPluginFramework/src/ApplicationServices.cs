@@ -40,14 +40,14 @@ namespace EvvaVo.DbTools.Plugin.Framework
                 Type[] interfaces = t.GetInterfaces();
                 foreach (Type i in interfaces)
                 {
-                    // Matches on the simple interface name only, so an interface with the same
-                    // name in another namespace also matches.
-                    if (i.Name == type.Name)
+                    // Matches on the full interface name; abstract types and interfaces are skipped
+                    // because they cannot be created.
+                    if (i.FullName == type.FullName && !t.IsAbstract)
                     {
                         object objInstance = Activator.CreateInstance(t);
-                        // A second exported type with the same interface makes Add throw on the
-                        // duplicate key.
+                        // The first exported type with the interface serves it.
                         _foundServices.Add(type, objInstance);
+                        return objInstance;
                     }
                 }
             }

@@ -88,11 +88,12 @@ namespace EvvaVo.DbTools.Plugin.Framework
             {
                 return _connection;
             }
-            // Each assignment opens a new SqlConnection without closing the previous one, so
-            // repeated sets leave earlier connections open.
+            // Each assignment closes the previous SqlConnection and opens a new one.
             set
             {
                 _connection = value;
+                if (_sqlConn != null)
+                    _sqlConn.Close();
                 // A null value is passed on to GetConnectionString as is, and a failed Open throws
                 // before Connected or OnConnected run.
                 _sqlConn = new SqlConnection(DatabaseServices.GetConnectionString(_connection));

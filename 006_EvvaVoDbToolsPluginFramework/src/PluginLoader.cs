@@ -65,33 +65,33 @@ namespace EvvaVo.DbTools.Plugin.Framework
         {
             Type pluginType = null;
             Assembly pluginAssembly = null;
+            Type[] types;
             try
             {
-                // Any load failure skips the assembly silently, so non-plugin DLLs matching the
-                // pattern are ignored.
+                // Any failure to load the assembly or list its types skips it silently, so
+                // non-plugin DLLs matching the pattern are ignored.
                 pluginAssembly = Assembly.LoadFrom(Path.Combine(_currentPath, pluginName));
                 byte[] Key = pluginAssembly.GetName().GetPublicKey();
+                types = pluginAssembly.GetExportedTypes();
             }
             catch
             {
                 return;
             }
-            Type[] types = pluginAssembly.GetExportedTypes();
             foreach (Type t in types)
             {
                 Type[] interfaces = t.GetInterfaces();
                 foreach (Type i in interfaces)
                 {                    
-                    // Matches by the simple interface name, and abstract types are skipped because
-                    // they cannot be created.
-                    if (i.Name.Equals("IPluginFactory") && !t.IsAbstract)
+                    // Matches by the simple interface name, and abstract types and types without a
+                    // public parameterless constructor are skipped because they cannot be created.
+                    if (i.Name.Equals("IPluginFactory") && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
                     {
                         pluginType = t;
-                        // A type without a public parameterless constructor throws here and stops
-                        // the loading of every later file.
                         IPluginFactory pluginInstance = Activator.CreateInstance(pluginType) as IPluginFactory;
-                        // Two factories with the same PluginId make Add throw on the duplicate
-                        // key.
+                        // Of factories with the same PluginId, the first loaded is kept.
+                        if (_plugins.ContainsKey(pluginInstance.PluginId))
+                            continue;
                         _plugins.Add(pluginInstance.PluginId,pluginInstance);
                         _factories.Add(pluginInstance);
                     }

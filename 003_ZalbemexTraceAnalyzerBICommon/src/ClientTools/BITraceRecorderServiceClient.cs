@@ -125,7 +125,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ClientTools
 			psi.Verb = "runas";
 
 			psi.Arguments = command;
-			System.Diagnostics.Process.Start(psi);
+			System.Diagnostics.Process.Start(psi)?.Dispose();
 		}
 	}
 }

@@ -103,9 +103,9 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
 
         ITraceManager manager = TraceManagers.GetTraceManager(olapConnection);
         ITrace trace = manager.StartNewTrace(options);
-        trace.TraceEvent+=new TraceEventHandler(trace_TraceEvent);
         if (trace != null)
         {
+          trace.TraceEvent+=new TraceEventHandler(trace_TraceEvent);
           trace.DataAdapter = (IDataAdapter)adapter;
           trace.DataTable = table;
         }
@@ -300,6 +300,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
           TimeSpan ts = new TimeSpan(endSion.Ticks - startSion.Ticks);
           if (ts.TotalMilliseconds > maxRegisterWaitTime)
           {
+            ChannelServices.UnregisterChannel(ichannel);
             throw new Exception("Timeout reached while trying to access trace recorder service. Make sure that BITraceRecorderService is running.");
           }
 
@@ -311,6 +312,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
         string localVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
         if (string.Compare(remoteVersion, localVersion, true) != 0)
         {
+          ChannelServices.UnregisterChannel(ichannel);
           throw new ApplicationException("BITraceRecorderService Windows Service exists but has different version. Make sure you installed all updates correctly. Restart Windows if the service is running during installation.");
         }
 

@@ -39,7 +39,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
                 owner = connection.TableOwnerName;
             // Owner defaults to dbo. A ']' inside a bracketed identifier is escaped by doubling
             // it.
-            sbCommandText.Append("[" + owner.Replace("]", "]]") + " ].");
+            sbCommandText.Append("[" + owner.Replace("]", "]]") + "].");
 
             sbCommandText.Append("[" + (connection.TableName ?? string.Empty).Replace("]", "]]") + "] (");
             for (int i = 0; i < columns.Count; i++)
@@ -60,7 +60,8 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
 
                     dataAdapter.InsertCommand.Parameters.Add(param);
 
-                    if (i < columns.Count - 1)
+                    // A separator follows only when a later column is written.
+                    if (columns.FindIndex(i + 1, c => c != "RowNumber") > -1)
                     {
                         sbCommandText.Append(", ");
                         sbParamPlacholders.Append(", ");
@@ -75,7 +76,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
             // into that column.
             if (columns.IndexOf("BinaryData") == -1)
             {
-                if (sbCommandText.Length > 0)
+                if (sbParamPlacholders.Length > 0)
                 {
                     sbCommandText.Append(", ");
                     sbParamPlacholders.Append(", ");
@@ -124,6 +125,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
           
             byte[] BinHeader = new byte[st.Length];
             st.Read(BinHeader, 0, (int)st.Length);
+            st.Close();
 
             //Replace new Server 
             //First 391 bytes is the SQL metadata header of SQLServer

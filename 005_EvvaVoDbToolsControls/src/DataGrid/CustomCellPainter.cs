@@ -111,6 +111,7 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 								LinearGradientMode.Horizontal);
 							rect.Width = width;
 							e.Graphics.FillRectangle(lgb, rect); 
+							lgb.Dispose();
 							// The border and content are painted after the bar so the text stays
 							// on top; Handled stops the grid from painting over it.
 							e.Paint(e.CellBounds, DataGridViewPaintParts.Border); 

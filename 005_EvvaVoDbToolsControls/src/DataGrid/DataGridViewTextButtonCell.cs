@@ -168,7 +168,8 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 
 				//draw string ourselves
 				RectangleF rect = new RectangleF(gridRect.X, gridRect.Y, gridRect.Width, gridRect.Height);
-				graphics.DrawString(formattedValue.ToString(), cellStyle.Font, new SolidBrush(cellStyle.ForeColor), rect);
+				using (SolidBrush brush = new SolidBrush(cellStyle.ForeColor))
+					graphics.DrawString(formattedValue.ToString(), cellStyle.Font, brush, rect);
 			}
 			else
 			{
@@ -195,11 +196,13 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 				// the buttonRect is filled with the default or selected back color, and its border is drawn
 				if(this.DataGridView.Rows[rowIndex].Selected)
 				{
-					graphics.FillRectangle(new SolidBrush(cellStyle.SelectionBackColor), buttonRect);
+					using (SolidBrush brush = new SolidBrush(cellStyle.SelectionBackColor))
+						graphics.FillRectangle(brush, buttonRect);
 				}
 				else
 				{
-					graphics.FillRectangle(new SolidBrush(cellStyle.BackColor), buttonRect);
+					using (SolidBrush brush = new SolidBrush(cellStyle.BackColor))
+						graphics.FillRectangle(brush, buttonRect);
 				}
 				if(_expandMark != CellExpandMark.None)
 				{
@@ -210,11 +213,13 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 
 					if(this.DataGridView.Rows[rowIndex].Selected)
 					{
-						graphics.FillRectangle(new SolidBrush(cellStyle.SelectionBackColor), extraPaintRect);
+						using (SolidBrush brush = new SolidBrush(cellStyle.SelectionBackColor))
+							graphics.FillRectangle(brush, extraPaintRect);
 					}
 					else
 					{
-						graphics.FillRectangle(new SolidBrush(cellStyle.BackColor), extraPaintRect);
+						using (SolidBrush brush = new SolidBrush(cellStyle.BackColor))
+							graphics.FillRectangle(brush, extraPaintRect);
 					}
 				}
 				
@@ -274,11 +279,13 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 
 				if(this.DataGridView.Rows[rowIndex].Selected)
 				{
-					graphics.FillRectangle(new SolidBrush(cellStyle.SelectionBackColor), expandRect);
+					using (SolidBrush brush = new SolidBrush(cellStyle.SelectionBackColor))
+						graphics.FillRectangle(brush, expandRect);
 				}
 				else
 				{
-					graphics.FillRectangle(new SolidBrush(cellStyle.BackColor), expandRect);
+					using (SolidBrush brush = new SolidBrush(cellStyle.BackColor))
+						graphics.FillRectangle(brush, expandRect);
 				}
 				graphics.DrawLine(p, expandRect.X, expandRect.Bottom, expandRect.X + 16, expandRect.Bottom);
 
@@ -295,7 +302,7 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 				else
 					graphics.DrawImage(_collapsedImage, cellBounds.X + 1, top + 3);
 			}
-
+			p.Dispose();
 		}
 		else
 		{
@@ -485,8 +492,9 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 		// Get the bounding rectangle of the associated cell.
 		Rectangle rect = this.DataGridView.GetCellDisplayRectangle(this.ColumnIndex, this.RowIndex, true);
 
-		// Check whether the mouse is hovering over the associated cell.
+		// The mouse position in the cell's coordinates, as PointInsideButton takes it.
 		Point localPos = this.DataGridView.PointToClient(pos);
+		localPos.Offset(-rect.X, -rect.Y);
 		if (PointInsideButton(localPos))
 		{
 			return this.ButtonToolTip;

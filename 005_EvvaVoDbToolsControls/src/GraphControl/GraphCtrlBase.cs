@@ -35,8 +35,8 @@ namespace EvvaVo.DbTools.Controls.GraphControl
 
         #region abstract members
         /// <summary>
-        /// Override to supply a custom node control. The selection and scroll code below only acts
-        /// on children that are GraphNodeCtrlBase.
+        /// Override to supply a custom node control. The selection code below only acts on children
+        /// that are GraphNodeCtrlBase; scrolling moves every child.
         /// </summary>
         public virtual Control CreateNodeControl(GraphNode node)
         {
@@ -297,13 +297,15 @@ namespace EvvaVo.DbTools.Controls.GraphControl
             extent.Height = extentBottom - extent.Top;
 
 
-            // With an extent 600 wide and a panel 397 wide, Maximum is 203/5+1 = 41 and
-            // LargeChange is 41/10+1 = 5.
+            // With an extent 600 wide and a panel 397 wide, the range is 203/5+1 = 41 and
+            // LargeChange is 41/10+1 = 5; Maximum then grows by LargeChange - 1 to 45, so that a
+            // bar dragged to its end reaches 41.
             if (extent.Width > panelDraw.Width)
             {
                 hScrollBar1.Maximum = (extent.Width - panelDraw.Width) / SCROLL_COEFF_X + 1;
                 hScrollBar1.Value = -extent.Left / SCROLL_COEFF_X;
                 hScrollBar1.LargeChange = hScrollBar1.Maximum / 10 + 1;
+                hScrollBar1.Maximum += hScrollBar1.LargeChange - 1;
             }
             else
             {
@@ -318,6 +320,7 @@ namespace EvvaVo.DbTools.Controls.GraphControl
                 vScrollBar1.Maximum = (extent.Height - panelDraw.Height) / SCROLL_COEFF_Y + 1;
                 vScrollBar1.Value = -extent.Top / SCROLL_COEFF_Y;
                 vScrollBar1.LargeChange = vScrollBar1.Maximum / 10 + 1;
+                vScrollBar1.Maximum += vScrollBar1.LargeChange - 1;
             }
             else
             {
@@ -340,14 +343,15 @@ namespace EvvaVo.DbTools.Controls.GraphControl
                 // follows in the finally block.
                 foreach (Control ctrl in this.panelDraw.Controls)
                 {
-                    (ctrl as GraphNodeCtrlBase).lockLocationChanged = true;
+                    GraphNodeCtrlBase node = ctrl as GraphNodeCtrlBase;
+                    if (node != null) node.lockLocationChanged = true;
                     try
                     {
                         ctrl.Left += offset;
                     }
                     finally
                     {
-                        (ctrl as GraphNodeCtrlBase).lockLocationChanged = false;
+                        if (node != null) node.lockLocationChanged = false;
                     }
                 }
             }
@@ -367,14 +371,15 @@ namespace EvvaVo.DbTools.Controls.GraphControl
                 int offset = (vScrollBar1.Value - e.NewValue) * SCROLL_COEFF_Y;
                 foreach (Control ctrl in this.panelDraw.Controls)
                 {
-                    (ctrl as GraphNodeCtrlBase).lockLocationChanged = true;
+                    GraphNodeCtrlBase node = ctrl as GraphNodeCtrlBase;
+                    if (node != null) node.lockLocationChanged = true;
                     try
                     {
                         ctrl.Top += offset;
                     }
                     finally
                     {
-                        (ctrl as GraphNodeCtrlBase).lockLocationChanged = false;
+                        if (node != null) node.lockLocationChanged = false;
                     }
                 }
             }

@@ -21,7 +21,11 @@ namespace Zalbemex.Common
             byte[] rawData = System.Text.Encoding.Unicode.GetBytes(data);
             byte[] cipher = Encrypt(rawData);
 
-            return System.Text.Encoding.Unicode.GetString(cipher);
+            // Each byte pair becomes one char as it is, so pairs that are no valid UTF-16 text
+            // are kept too.
+            char[] text = new char[cipher.Length / 2];
+            Buffer.BlockCopy(cipher, 0, text, 0, cipher.Length);
+            return new string(text);
         }
 
         internal static string EncryptTextToBase64(string data)
@@ -55,7 +59,8 @@ namespace Zalbemex.Common
 
         internal static string DecryptText(string data)
         {
-            byte[] rawdata = System.Text.Encoding.Unicode.GetBytes(data);
+            byte[] rawdata = new byte[data.Length * 2];
+            Buffer.BlockCopy(data.ToCharArray(), 0, rawdata, 0, rawdata.Length);
             byte[] cipher = Decrypt( rawdata );
 
             return System.Text.Encoding.Unicode.GetString(cipher );

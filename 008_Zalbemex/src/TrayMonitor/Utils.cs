@@ -14,12 +14,6 @@ namespace Zalbemex.TrayMonitor
     class Utils
     {
         /// <summary>
-        /// A single static flag shared by every report thread. A second SendReport call made before
-        /// a thread reads it changes what the earlier thread does.
-        /// </summary>
-        private static bool _waitForOutput = false;
-
-        /// <summary>
         /// Returns an empty string when the resource is missing. Otherwise each line has a newline
         /// before it, as in the ServerMonitor constructor.
         /// </summary>
@@ -157,11 +151,10 @@ namespace Zalbemex.TrayMonitor
                     // The report process runs on a background, lowest-priority thread so that the
                     // UI never waits for it. Being a background thread, it does not keep the
                     // application alive at exit.
-                    System.Threading.Thread waitingThread = new System.Threading.Thread(WaitForProcessOutput);
+                    System.Threading.Thread waitingThread = new System.Threading.Thread(delegate() { WaitForProcessOutput(tf.FullName, notifyStatus); });
                     waitingThread.IsBackground = true;
                     waitingThread.Priority = System.Threading.ThreadPriority.Lowest;
-                    _waitForOutput = notifyStatus;
-                    waitingThread.Start(tf.FullName);
+                    waitingThread.Start();
                 }
                 else
                 {
@@ -177,16 +170,17 @@ namespace Zalbemex.TrayMonitor
         /// <summary>
         /// Wait for process
         /// </summary>
-        /// <param name="param"></param>
-        private static void WaitForProcessOutput(object param)
+        /// <param name="path"></param>
+        /// <param name="waitForOutput">this call's own notifyStatus</param>
+        private static void WaitForProcessOutput(string path, bool waitForOutput)
         {
-            if (!_waitForOutput)
+            if (!waitForOutput)
             {
                 try
                 {
                     // Without a status notice, the launch is fire-and-forget and any launch error
                     // is ignored.
-                    System.Diagnostics.Process.Start((string)param, "genReport");
+                    System.Diagnostics.Process.Start(path, "genReport")?.Dispose();
                 }
                 catch
                 {
@@ -197,19 +191,24 @@ namespace Zalbemex.TrayMonitor
             System.Diagnostics.Process p = null;
             try
             {
-                p = System.Diagnostics.Process.Start((string)param, "genReport");
+                p = System.Diagnostics.Process.Start(path, "genReport");
                 p.WaitForExit();
-                // Only a positive exit code is reported as an error. Zero or a negative code shows
-                // the sent message.
-                if (p.ExitCode > 0)
+                // Any exit code other than zero is reported as an error. Zero shows the sent
+                // message.
+                if (p.ExitCode != 0)
                 {
                     MessageBox.Show("Error generating or sending report. Error code: " + p.ExitCode.ToString(), Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
-                else MessageBox.Show("The report has been sent.", Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                else MessageBox.Show("The report has been sent.", Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception e)
             {
                 MessageBox.Show("Could not generate report: " + e.Message, Const.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            finally
+            {
+                if (p != null)
+                    p.Dispose();
             }
         }
     }

@@ -327,6 +327,8 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
 					GradientBackColor, BackColor, LinearGradientMode.Vertical);
 				e.Graphics.FillRectangle(brush1, new Rectangle(0, 0, ClientRectangle.Width, height / 2));
 				e.Graphics.FillRectangle(brush2, new Rectangle(0, height / 2, ClientRectangle.Width, height / 2));
+				brush1.Dispose();
+				brush2.Dispose();
 			}
 
 			// enclose with Try..Catch because sometimes Paint is fired when some of the processes was already deleted
@@ -356,6 +358,8 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
 				{
 					process.Draw(e.Graphics, Font, foreBrush);
 				}
+				foreBrush.Dispose();
+				borderPen.Dispose();
 			}
 			catch
 			{
@@ -502,6 +506,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
                 _toolTipForm.PlaceNearScreenPoint(p);
                 _toolTipForm.Show();
                _toolTipForm.BringToFront();
+               _lastCheckedUpdateTime = _lastUpdateTime;
             }
             else
             {
@@ -527,6 +532,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
                         {
                             List<KeyValuePair<string, string>> spidInfoItem = Plugin.GetSpidInfo(_toolTipForm.Spid);
                             _toolTipForm.UpdateInformationTree(_toolTipForm.Spid, spidInfoItem);
+                            _lastCheckedUpdateTime = _lastUpdateTime;
                         }
                     }
                 }
@@ -544,6 +550,8 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
             {
                 components.Dispose();
             }
+            if (disposing && _toolTipForm != null)
+                _toolTipForm.Dispose();
 
             base.Dispose(disposing);
         }

@@ -27,7 +27,7 @@ namespace Zalbemex.Common.SmtpManagement
             client.UseDefaultCredentials = false;
             client.Credentials = basicAuthenticationInfo;
 
-            string[] to = recipients.Split(new char[] {';', ','} );
+            string[] to = recipients.Split(new char[] {';', ','}, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < to.Length; i++)
             {
                 msg.To.Add(to[i]);
@@ -36,7 +36,15 @@ namespace Zalbemex.Common.SmtpManagement
             msg.Subject = subj;
             msg.Body = htmlBody;
 
-            client.Send(msg);
+            try
+            {
+                client.Send(msg);
+            }
+            finally
+            {
+                msg.Dispose();
+                client.Dispose();
+            }
 
 
         }
