@@ -46,6 +46,14 @@ namespace Tests
             return ctrl;
         }
 
+        static HScrollBar HBar(GraphCtrlBase ctrl)
+        {
+            foreach (Control c in ctrl.panelDraw.Parent.Controls)
+                if (c is HScrollBar)
+                    return (HScrollBar)c;
+            return null;
+        }
+
         static GraphNodeCtrlBase NodeCtrl(GraphCtrlBase ctrl, int i)
         {
             return (GraphNodeCtrlBase)ctrl.panelDraw.Controls[i];
@@ -106,10 +114,7 @@ namespace Tests
         {
             GraphBase graph = Graph(60, 1500);
             GraphCtrlBase ctrl = Shown(graph);
-            HScrollBar bar = null;
-            foreach (Control c in ctrl.panelDraw.Parent.Controls)
-                if (c is HScrollBar)
-                    bar = (HScrollBar)c;
+            HScrollBar bar = HBar(ctrl);
             Assert.True(bar.Maximum > 0);
             // two steps of the bar: 5 px each
             Helpers.Call(bar, "SmallIncrement");
@@ -126,9 +131,7 @@ namespace Tests
             ctrl = Shown(Graph(60, 1500), new LabelGraphCtrl());
             Control far = ctrl.panelDraw.Controls[1];
             int left = far.Left;
-            foreach (Control c in ctrl.panelDraw.Parent.Controls)
-                if (c is HScrollBar)
-                    Helpers.Call(c, "SmallIncrement");
+            Helpers.Call(HBar(ctrl), "SmallIncrement");
             Assert.Equal(left - 5, far.Left);
             ctrl.FindForm().Close();
         }
