@@ -126,9 +126,9 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
                         // Only the elapsed time of the last command feeds the circle; the other
                         // counters are passed as zero.
                         long cpu = Convert.ToInt64(elapsedTime);
-                        long waits = 0;
                         long phIo = 0;
-                        long memused = 0;
+                        long waits = 0;
+                        long openTran = 0;
 
                         Circle3D process;
                         if (!_spidToProcesses.ContainsKey(spid))
@@ -146,7 +146,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
                         }
                         process.BlockedObjectId = blockingObject;
                         spidToProcesses[spid] = process;
-                        process.AddData(cpu, waits, phIo, isBlocked, memused);
+                        process.AddData(cpu, phIo, waits, isBlocked, openTran);
                         process.SetHintData(Row);
                     }
                 }

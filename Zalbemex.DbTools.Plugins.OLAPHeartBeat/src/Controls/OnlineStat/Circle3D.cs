@@ -343,7 +343,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
             string strNumber = Spid.ToString();
             SizeF strNumberSize = graphics.MeasureString(strNumber, font);
             // Centered on the circle, then shifted left by a tenth of the width.
-            graphics.DrawString(strNumber, font, brush, (float)(this.CenterX - strNumberSize.Width / 2f - this.Width / 10), (float)(this.CenterY - strNumberSize.Height / 2));
+            graphics.DrawString(strNumber, font, brush, this.CenterX - strNumberSize.Width / 2f - this.Width / 10, this.CenterY - strNumberSize.Height / 2);
         }
     }
 }

@@ -147,7 +147,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 			this.btnCPU.Name = "btnCPU";
 			this.btnCPU.Size = new System.Drawing.Size(77, 22);
 			this.btnCPU.Text = "CPU Activity";
-			this.btnCPU.CheckedChanged += new System.EventHandler(this.btnWaits_CheckedChanged);
+			this.btnCPU.CheckedChanged += new System.EventHandler(this.chartButton_CheckedChanged);
 			// 
 			// btnPhysicalRW
 			// 
@@ -160,7 +160,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 			this.btnPhysicalRW.Name = "btnPhysicalRW";
 			this.btnPhysicalRW.Size = new System.Drawing.Size(80, 22);
 			this.btnPhysicalRW.Text = "Physical R/W";
-			this.btnPhysicalRW.Click += new System.EventHandler(this.btnWaits_CheckedChanged);
+			this.btnPhysicalRW.Click += new System.EventHandler(this.chartButton_CheckedChanged);
 			// 
 			// btnMemoryUsage
 			// 
@@ -173,7 +173,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 			this.btnMemoryUsage.Name = "btnMemoryUsage";
 			this.btnMemoryUsage.Size = new System.Drawing.Size(91, 22);
 			this.btnMemoryUsage.Text = "Memory Usage";
-			this.btnMemoryUsage.Click += new System.EventHandler(this.btnWaits_CheckedChanged);
+			this.btnMemoryUsage.Click += new System.EventHandler(this.chartButton_CheckedChanged);
 			// 
 			// btnCacheHits
 			// 
@@ -186,7 +186,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 			this.btnCacheHits.Name = "btnCacheHits";
 			this.btnCacheHits.Size = new System.Drawing.Size(108, 22);
 			this.btnCacheHits.Text = "Cache Hits/Misses";
-			this.btnCacheHits.Click += new System.EventHandler(this.btnWaits_CheckedChanged);
+			this.btnCacheHits.Click += new System.EventHandler(this.chartButton_CheckedChanged);
 			// 
 			// toolStripSeparator2
 			// 
@@ -264,7 +264,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 			this.secToolStripMenuItem.Size = new System.Drawing.Size(106, 22);
 			this.secToolStripMenuItem.Tag = "2";
 			this.secToolStripMenuItem.Text = "2 sec";
-			this.secToolStripMenuItem.Click += new System.EventHandler(this.secToolStripMenuItem1_Click);
+			this.secToolStripMenuItem.Click += new System.EventHandler(this.intervalMenuItem_Click);
 			// 
 			// secToolStripMenuItem1
 			// 
@@ -272,7 +272,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 			this.secToolStripMenuItem1.Size = new System.Drawing.Size(106, 22);
 			this.secToolStripMenuItem1.Tag = "5";
 			this.secToolStripMenuItem1.Text = "5 sec";
-			this.secToolStripMenuItem1.Click += new System.EventHandler(this.secToolStripMenuItem1_Click);
+			this.secToolStripMenuItem1.Click += new System.EventHandler(this.intervalMenuItem_Click);
 			// 
 			// secToolStripMenuItem2
 			// 
@@ -280,7 +280,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 			this.secToolStripMenuItem2.Size = new System.Drawing.Size(106, 22);
 			this.secToolStripMenuItem2.Tag = "10";
 			this.secToolStripMenuItem2.Text = "10 sec";
-			this.secToolStripMenuItem2.Click += new System.EventHandler(this.secToolStripMenuItem1_Click);
+			this.secToolStripMenuItem2.Click += new System.EventHandler(this.intervalMenuItem_Click);
 			// 
 			// minToolStripMenuItem
 			// 
@@ -288,7 +288,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 			this.minToolStripMenuItem.Size = new System.Drawing.Size(106, 22);
 			this.minToolStripMenuItem.Tag = "20";
 			this.minToolStripMenuItem.Text = "20 sec";
-			this.minToolStripMenuItem.Click += new System.EventHandler(this.secToolStripMenuItem1_Click);
+			this.minToolStripMenuItem.Click += new System.EventHandler(this.intervalMenuItem_Click);
 			// 
 			// menuIntervals
 			// 
@@ -296,7 +296,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 			this.menuIntervals.Size = new System.Drawing.Size(106, 22);
 			this.menuIntervals.Tag = "30";
 			this.menuIntervals.Text = "30 sec";
-			this.menuIntervals.Click += new System.EventHandler(this.secToolStripMenuItem1_Click);
+			this.menuIntervals.Click += new System.EventHandler(this.intervalMenuItem_Click);
 			// 
 			// btnOptions
 			// 

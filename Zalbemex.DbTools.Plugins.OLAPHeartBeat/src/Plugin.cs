@@ -209,7 +209,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                 int cid = (int)_sessions.Rows[i]["SESSION_CONNECTION_ID"];
 
                 string appName = "Unknown";
-                bool usesAggregationsAndIsNotRefreshData = false;
+                bool isMonitoredSession = false;
 
                 for (int j = 0; j < _connections.Rows.Count; j++)
                 {
@@ -222,16 +222,16 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                         // stays false.
                         if (app.Trim() == "OLAPHeartBeat")
                         {
-                            usesAggregationsAndIsNotRefreshData = false;
+                            isMonitoredSession = false;
                             break;
                         }
                         appName = app;
-                        usesAggregationsAndIsNotRefreshData = true;
+                        isMonitoredSession = true;
                         break;
                     }
                 }
 
-                if (usesAggregationsAndIsNotRefreshData)
+                if (isMonitoredSession)
                 {
                     double cpu = 0;
                     double readCount = 0;
@@ -258,7 +258,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 
                     // Right after a reset _lastCheckTime is MinValue, so this pass has no baseline
                     // and records zeros.
-                    if (usesAggregationsAndIsNotRefreshData && _lastCheckTime > DateTime.MinValue)
+                    if (isMonitoredSession && _lastCheckTime > DateTime.MinValue)
                     {
 
                         cpu = Convert.ToDouble(_sessions.Rows[i]["SESSION_CPU_TIME_MS"]);

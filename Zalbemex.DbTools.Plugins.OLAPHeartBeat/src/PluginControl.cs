@@ -29,7 +29,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 		}
 
 		private PluginControlBaseCtrl _currentControl;
-		private Label l = new Label();
+		private Label _sessionsLabel = new Label();
 		private PluginPage _selectedPage;
 		private Plugin _plugin;
 		private bool _updating;
@@ -40,7 +40,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
         private static bool _isRemoteDesktopWarningShowed = false;
         private bool _remoteDesktop = false;
 
-        private LinkLabel lab = new LinkLabel();
+        private LinkLabel _legendLink = new LinkLabel();
 		private OnlineStatControl _onlineStatControl;
         CPUActivityControl _cpuActivityChart = new CPUActivityControl();
         MemoryUsageControl _memoryUsageChart = new MemoryUsageControl();
@@ -89,18 +89,18 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
             _onlineStatControl.BorderStyle = BorderStyle.FixedSingle;
             _onlineStatControl.BringToFront();
 
-            l.BackColor = Color.Transparent;
-            l.Text = "Sessions";
-            roundedContainerCtrl1.Controls.Add(l);
-            l.Top = 5;
+            _sessionsLabel.BackColor = Color.Transparent;
+            _sessionsLabel.Text = "Sessions";
+            roundedContainerCtrl1.Controls.Add(_sessionsLabel);
+            _sessionsLabel.Top = 5;
 
-            lab.BackColor = Color.Transparent;
-            lab.Text = "Show Legend";
-            roundedContainerCtrl1.Controls.Add(lab);
-            lab.Top = 5;
-            lab.Left = roundedContainerCtrl1.Width - 200;
-            lab.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            lab.Click += lab_Click;
+            _legendLink.BackColor = Color.Transparent;
+            _legendLink.Text = "Show Legend";
+            roundedContainerCtrl1.Controls.Add(_legendLink);
+            _legendLink.Top = 5;
+            _legendLink.Left = roundedContainerCtrl1.Width - 200;
+            _legendLink.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            _legendLink.Click += legendLink_Click;
 
             // The caption buttons are 15 pixels wide and anchored to the right edge. Maximize at
             // Width - 50 and close at Width - 35 sit side by side and keep their places on resize.
@@ -228,7 +228,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
             var button = sender as Button;
             if (button.ImageIndex == 0)
             {
-                // Keeps btnWaits_CheckedChanged from reacting while the chart buttons are
+                // Keeps chartButton_CheckedChanged from reacting while the chart buttons are
                 // unchecked. Otherwise it would run ShowCharts for each button.
                 _updating = true;
                 try
@@ -386,10 +386,10 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
         private void RefreshGraphs()
         {
             // The X column is Time when UseUniversalTime is set and LocalTime otherwise.
-            string TIMEFIELD = "Time";
+            string timeField = "Time";
             if (!HeartBeatSettings.Default.UseUniversalTime)
             {
-                TIMEFIELD = "LocalTime";
+                timeField = "LocalTime";
             }
 
 
@@ -407,7 +407,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                     Series1.MarkerStyle = MarkerStyle.Circle;
                     _cpuActivityChart.chart.Series.Add(Series1);
                     _cpuActivityChart.chart.DataSource = _plugin.SeriesData;
-                    Series1.ValueMemberX = TIMEFIELD;
+                    Series1.ValueMemberX = timeField;
                     Series1.ValueMembersY = "CPU";
                     _cpuActivityChart.chart.ChartAreas["Default"].ReCalc();
                 }
@@ -428,7 +428,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                     }
                     // The cross-tab builds its series from the reader, so they can be styled only
                     // after binding.
-                    _cpuActivityChart.chart.DataBindCrossTab(_plugin.Data.CreateDataReader(), GroupByField, TIMEFIELD, "CPU", String.Empty);
+                    _cpuActivityChart.chart.DataBindCrossTab(_plugin.Data.CreateDataReader(), GroupByField, timeField, "CPU", String.Empty);
                     for (int i = 0; i < _cpuActivityChart.chart.Series.Count; i++)
                     {
                         _cpuActivityChart.chart.Series[i].Type = SeriesChartType.Line;
@@ -449,7 +449,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                     Series1.MarkerStyle = MarkerStyle.Circle;
                     _memoryUsageChart.chart.Series.Add(Series1);
                     _memoryUsageChart.chart.DataSource = _plugin.SeriesData;
-                    Series1.ValueMemberX = TIMEFIELD;
+                    Series1.ValueMemberX = timeField;
                     Series1.ValueMembersY = "Memory";
                     _memoryUsageChart.chart.ChartAreas["Default"].ReCalc();
                 }
@@ -466,7 +466,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                             _memoryUsageChart.chart.Titles.RemoveAt(1);
                         }
                     }
-                    _memoryUsageChart.chart.DataBindCrossTab(_plugin.Data.CreateDataReader(), GroupByField, TIMEFIELD, "Memory", String.Empty);
+                    _memoryUsageChart.chart.DataBindCrossTab(_plugin.Data.CreateDataReader(), GroupByField, timeField, "Memory", String.Empty);
                     for (int i = 0; i < _memoryUsageChart.chart.Series.Count; i++)
                     {
                         _memoryUsageChart.chart.Series[i].Type = SeriesChartType.Line;
@@ -494,9 +494,9 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                     Series2.MarkerStyle = MarkerStyle.Triangle;
                     _readsWritesChart.chart.Series.Add(Series2);
                     _readsWritesChart.chart.DataSource = _plugin.SeriesData;
-                    Series1.ValueMemberX = TIMEFIELD;
+                    Series1.ValueMemberX = timeField;
                     Series1.ValueMembersY = "Reads";
-                    Series2.ValueMemberX = TIMEFIELD;
+                    Series2.ValueMemberX = timeField;
                     Series2.ValueMembersY = "Writes";
                     _readsWritesChart.chart.ChartAreas["Default"].ReCalc();
                 }
@@ -517,9 +517,9 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                     Series2.MarkerStyle = MarkerStyle.Triangle;
                     _cacheHitsChart.chart.Series.Add(Series2);
                     _cacheHitsChart.chart.DataSource = _plugin.SeriesData;
-                    Series1.ValueMemberX = TIMEFIELD;
+                    Series1.ValueMemberX = timeField;
                     Series1.ValueMembersY = "Hits";
-                    Series2.ValueMemberX = TIMEFIELD;
+                    Series2.ValueMemberX = timeField;
                     Series2.ValueMembersY = "Misses";
                     _cacheHitsChart.chart.ChartAreas["Default"].ReCalc();
                 }
@@ -658,7 +658,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
         /// have CheckOnClick set. It does nothing while _updating is set, so bulk changes to the
         /// check states do not reshow charts one at a time.
         /// </summary>
-        private void btnWaits_CheckedChanged(object sender, EventArgs e)
+        private void chartButton_CheckedChanged(object sender, EventArgs e)
         {
             if (_updating)
                 return;
@@ -690,12 +690,12 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
         private void roundedContainerCtrl1_Resize(object sender, EventArgs e)
         {
             // Keeps the label roughly centred. At width 1187 it gives 1187 / 2 - 30 = 563.
-            l.Left = (roundedContainerCtrl1.Width / 2) - (30);
+            _sessionsLabel.Left = (roundedContainerCtrl1.Width / 2) - (30);
         }
 
 		#endregion Methods
 
-		private void secToolStripMenuItem1_Click(object sender, EventArgs e)
+		private void intervalMenuItem_Click(object sender, EventArgs e)
 		{
 			ToolStripMenuItem checkedItem = sender as ToolStripMenuItem;
 			// Clicking the item that is already checked changes nothing. Otherwise the items act
@@ -780,7 +780,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                 toolTip1.SetToolTip(btn, "Restore layout");
                 _chartsContainer.MaximizeChart(chart);
                 // Without _updating, each change of a check state below would reach
-                // btnWaits_CheckedChanged, which calls ShowCharts and would undo MaximizeChart.
+                // chartButton_CheckedChanged, which calls ShowCharts and would undo MaximizeChart.
                 _updating = true;
                 try
                 {
@@ -820,7 +820,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
             button.Checked = false;
             // Called directly because most chart buttons are wired to Click, and setting Checked
             // in code does not raise Click.
-            btnWaits_CheckedChanged(button, EventArgs.Empty);
+            chartButton_CheckedChanged(button, EventArgs.Empty);
         }
 
         private void btnGroupByNone_Click(object sender, EventArgs e)
@@ -847,7 +847,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
             btnGroupByDropDown.Text = "Application Name";
         }
 
-        private void lab_Click(object sender, EventArgs e)
+        private void legendLink_Click(object sender, EventArgs e)
         {
             LegendForm2 form = new LegendForm2();
             form.ShowDialog();
