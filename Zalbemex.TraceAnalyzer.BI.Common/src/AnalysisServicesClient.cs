@@ -91,22 +91,22 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             object serverTrace = Tools.GetServerTraceObject(_server, traceId, traceName);
             // The server trace is driven by reflection on its runtime type, so property and method
             // names here must match that type exactly or the lookups return null.
-            Type _type = serverTrace.GetType();
+            Type traceType = serverTrace.GetType();
 
             if (!string.IsNullOrEmpty(repositoryName))
             {
-                _type.GetProperty("LogFileName").SetValue(serverTrace, repositoryName, null);
+                traceType.GetProperty("LogFileName").SetValue(serverTrace, repositoryName, null);
                 // The log file size is set only together with a log file name, so traces without a
                 // file keep the server default.
-                _type.GetProperty("LogFileSize").SetValue(serverTrace, 10, null);
+                traceType.GetProperty("LogFileSize").SetValue(serverTrace, 10, null);
             }
 
             if (options.EndTime > Utils.MinTime)
             {
-                _type.GetProperty("StopTime").SetValue(serverTrace, options.EndTime, null);
+                traceType.GetProperty("StopTime").SetValue(serverTrace, options.EndTime, null);
             }
 
-            PropertyInfo piTraceEvents = _type.GetProperty("Events");
+            PropertyInfo piTraceEvents = traceType.GetProperty("Events");
 
             object oTraceEvents = piTraceEvents.GetValue(serverTrace, null);
             Type traceEventsType = oTraceEvents.GetType();
@@ -127,8 +127,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
 
                     for (int i = 0; i < item.Value.Count; i++)
                     {
-                        KeyValuePair<string, List<string>> traceEventItem = item;
-                        string columnId = traceEventItem.Value[i];
+                        string columnId = item.Value[i];
 
                         try
                         {
@@ -154,7 +153,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             }
 
             // update server info
-            _type.GetMethod("Update", new Type[] { }).Invoke(serverTrace, null);
+            traceType.GetMethod("Update", new Type[] { }).Invoke(serverTrace, null);
 
             // create state sensing object & start trace (if needed)
             ITrace traceObject = Tools.CreateTraceObjectWrapper(serverTrace);
@@ -253,10 +252,10 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
         {
             // Unlike UpdateTraceInformation, this has no start time to compare, so a trace not yet
             // started reports Stopped rather than Starting.
-            object _serverObject = Tools.GetServerTraceObject(_server, id, string.Empty, false);
-            if (_serverObject != null)
+            object serverObject = Tools.GetServerTraceObject(_server, id, string.Empty, false);
+            if (serverObject != null)
             {
-                bool isStarted = (bool)_serverObject.GetType().GetProperty("IsStarted").GetValue(_serverObject, null);
+                bool isStarted = (bool)serverObject.GetType().GetProperty("IsStarted").GetValue(serverObject, null);
                 return (isStarted) ? TraceState.Active : TraceState.Stopped;
             }
             return TraceState.Unknown;

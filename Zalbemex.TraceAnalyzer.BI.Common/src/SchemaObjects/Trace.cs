@@ -105,7 +105,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
               object eventSubClass = args.Data["EventSubclass"];
               if (def.LookupDictionary.ContainsKey(eventClass))
               {
-                foreach (KeyValuePair<object, object> kvp2 in ((Dictionary<object, object>)def.LookupDictionary[eventClass]))
+                foreach (KeyValuePair<object, object> kvp2 in def.LookupDictionary[eventClass])
                 {
                   if (string.Compare(kvp2.Value.ToString(), eventSubClass.ToString(),true)==0)
                   {
@@ -128,8 +128,8 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
 
       
       // not recording entries invoked by the own tools
-      object tmp = string.Empty;
-      if (args.Data.TryGetValue("ApplicationName", out tmp) && tmp != null && tmp.ToString().StartsWith("Zalbemex"))
+      object applicationName = string.Empty;
+      if (args.Data.TryGetValue("ApplicationName", out applicationName) && applicationName != null && applicationName.ToString().StartsWith("Zalbemex"))
       {
         return;
       }

@@ -90,11 +90,11 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
 		{
 			// Only Trace instances can be refreshed from the server; any other ITrace gets
 			// UnknownState.
-			Trace analytTrace = trace as Trace;
-			if (analytTrace != null)
+			Trace analysisTrace = trace as Trace;
+			if (analysisTrace != null)
 			{
-				_client.UpdateTraceInformation(analytTrace);
-				return analytTrace.TraceState;
+				_client.UpdateTraceInformation(analysisTrace);
+				return analysisTrace.TraceState;
 			}
 			return TraceState.UnknownState;
 		}
@@ -162,14 +162,14 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
 		{
 			var tp = new TraceProperties();
 			tp.ID = trace.ID;
-			var analTrace = trace as Trace;
+			var analysisTrace = trace as Trace;
 
-			// Assumes the trace is a Trace; any other ITrace leaves analTrace null and fails when
+			// Assumes the trace is a Trace; any other ITrace leaves analysisTrace null and fails when
 			// EventsByCategories is read.
-			_client.UpdateTraceInformation(analTrace);
+			_client.UpdateTraceInformation(analysisTrace);
 			tp.State = trace.TraceState;
 			tp.RowCount = trace.RowCount;
-			tp.EventsByCategories = analTrace.EventsByCategories;
+			tp.EventsByCategories = analysisTrace.EventsByCategories;
 
 			return tp;
 		}

@@ -106,7 +106,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
         if (trace != null)
         {
           trace.TraceEvent+=new TraceEventHandler(trace_TraceEvent);
-          trace.DataAdapter = (IDataAdapter)adapter;
+          trace.DataAdapter = adapter;
           trace.DataTable = table;
         }
         return trace;
@@ -261,33 +261,33 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
         string guid = Guid.NewGuid().ToString();
         props["name"] = guid;
         props["typeFilterLevel"] = TypeFilterLevel.Low;
-        TcpChannel ichannel = new TcpChannel(props, clientProvider, serverProvider);
+        TcpChannel channel = new TcpChannel(props, clientProvider, serverProvider);
 
-        ChannelServices.RegisterChannel(ichannel, false);
+        ChannelServices.RegisterChannel(channel, false);
         string url = "tcp://localhost:{0}/BITraceService.rem";
         url = string.Format(url, 1978);
 
-        object ao = Activator.GetObject(typeof(AnalysisServicesTraceServer), url);
-        AnalysisServicesTraceServer tmp = ao as AnalysisServicesTraceServer;
+        object remoteObject = Activator.GetObject(typeof(AnalysisServicesTraceServer), url);
+        AnalysisServicesTraceServer server = remoteObject as AnalysisServicesTraceServer;
         
         bool available = false;
         try
         {
-          if (tmp.GetDomainName().Contains(_remoteAppDomainName))
+          if (server.GetDomainName().Contains(_remoteAppDomainName))
           {
             available = true;
           }
         }
         catch { }
-        DateTime startSion = DateTime.Now;
+        DateTime waitStart = DateTime.Now;
         while (!available)
         {
           Thread.Sleep(300);
-          ao = Activator.GetObject(typeof(AnalysisServicesTraceServer), url);
-          tmp = ao as AnalysisServicesTraceServer;
+          remoteObject = Activator.GetObject(typeof(AnalysisServicesTraceServer), url);
+          server = remoteObject as AnalysisServicesTraceServer;
           try
           {
-            available = tmp.GetDomainName().Contains(_remoteAppDomainName);
+            available = server.GetDomainName().Contains(_remoteAppDomainName);
           }
           catch { }
 
@@ -296,11 +296,11 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
             break;
           }
 
-          DateTime endSion = DateTime.Now;
-          TimeSpan ts = new TimeSpan(endSion.Ticks - startSion.Ticks);
+          DateTime waitNow = DateTime.Now;
+          TimeSpan ts = new TimeSpan(waitNow.Ticks - waitStart.Ticks);
           if (ts.TotalMilliseconds > maxRegisterWaitTime)
           {
-            ChannelServices.UnregisterChannel(ichannel);
+            ChannelServices.UnregisterChannel(channel);
             throw new Exception("Timeout reached while trying to access trace recorder service. Make sure that BITraceRecorderService is running.");
           }
 
@@ -308,17 +308,17 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
         }
 
 
-        string remoteVersion = tmp.GetServiceVersion();
+        string remoteVersion = server.GetServiceVersion();
         string localVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
         if (string.Compare(remoteVersion, localVersion, true) != 0)
         {
-          ChannelServices.UnregisterChannel(ichannel);
+          ChannelServices.UnregisterChannel(channel);
           throw new ApplicationException("BITraceRecorderService Windows Service exists but has different version. Make sure you installed all updates correctly. Restart Windows if the service is running during installation.");
         }
 
-        _asTraceServer = tmp;
+        _asTraceServer = server;
 
-        return tmp;
+        return server;
 
 
 
