@@ -34,13 +34,12 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
 
             _defWidth = defWidth;
 
-            string[] nms = Enum.GetNames(typeof(TraceColumn));
-            List<string> valC = new List<string>(nms);
+            List<string> columnNames = new List<string>(Enum.GetNames(typeof(TraceColumn)));
             try
             {
                 // The name maps to a TraceColumn only on an exact, case-sensitive match with an
                 // enum name. Otherwise ColumnID keeps the enum's default value.
-                if (valC.IndexOf(_name) > -1)
+                if (columnNames.IndexOf(_name) > -1)
                     _columnType = (TraceColumn)Enum.Parse(typeof(TraceColumn), _name);
             }
             catch
@@ -53,11 +52,10 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
             _columnKind = kind;
             _name = name;
 
-            string[] nms = Enum.GetNames(typeof(TraceColumn));
-            List<string> valC = new List<string>(nms);
+            List<string> columnNames = new List<string>(Enum.GetNames(typeof(TraceColumn)));
             try
             {
-                if (valC.IndexOf(_name) > -1)
+                if (columnNames.IndexOf(_name) > -1)
                     _columnType = (TraceColumn)Enum.Parse(typeof(TraceColumn), _name);
             }
             catch

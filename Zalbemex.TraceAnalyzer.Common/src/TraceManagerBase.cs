@@ -8,7 +8,7 @@ using Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema;
 
 namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
 {
-    public partial class TraceManagerBase : ITraceManager
+    public class TraceManagerBase : ITraceManager
     {
         private DbTools.Common.RecentConnection _conn = null;
         private List<ITrace> _traces = new List<ITrace>();
@@ -83,16 +83,16 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
                             try
                             {
 
-                                DetachedTrace tmpTrace = new DetachedTrace(trcName, trcId);
+                                DetachedTrace savedTrace = new DetachedTrace(trcName, trcId);
 
 
                                 if (!string.IsNullOrEmpty(traceStarttime))
-                                    tmpTrace.StartTime = DateTime.Parse(traceStarttime, CultureInfo.InvariantCulture);
+                                    savedTrace.StartTime = DateTime.Parse(traceStarttime, CultureInfo.InvariantCulture);
                                 if (!string.IsNullOrEmpty(traceEndTime))
-                                    tmpTrace.EndTime = DateTime.Parse(traceEndTime, CultureInfo.InvariantCulture);
-                                tmpTrace.LogFileName = logFileName;
-                                tmpTrace.ServerConnection = this._conn;
-                                _traces.Add(tmpTrace);
+                                    savedTrace.EndTime = DateTime.Parse(traceEndTime, CultureInfo.InvariantCulture);
+                                savedTrace.LogFileName = logFileName;
+                                savedTrace.ServerConnection = this._conn;
+                                _traces.Add(savedTrace);
                             }
                             catch //do not throw here
                             {
@@ -153,31 +153,31 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
             //Traces
             for (int i = 0; i < _traces.Count; i++)
             {
-                XmlElement elCon = doc.CreateElement("Trace");
-                elServer.AppendChild(elCon);
+                XmlElement elTrace = doc.CreateElement("Trace");
+                elServer.AppendChild(elTrace);
 
                 XmlAttribute attTraceId = doc.CreateAttribute("ID");
-                elCon.Attributes.Append(attTraceId);
+                elTrace.Attributes.Append(attTraceId);
                 attTraceId.InnerText = _traces[i].ID;
 
                 XmlAttribute attTraceName = doc.CreateAttribute("Name");
-                elCon.Attributes.Append(attTraceName);
+                elTrace.Attributes.Append(attTraceName);
                 attTraceName.InnerText = _traces[i].Name;
 
                 XmlAttribute attTraceState = doc.CreateAttribute("State");
-                elCon.Attributes.Append(attTraceState);
+                elTrace.Attributes.Append(attTraceState);
                 attTraceState.InnerText = "Stopped";
 
                 XmlAttribute attStartTime = doc.CreateAttribute("StartTime");
-                elCon.Attributes.Append(attStartTime);
+                elTrace.Attributes.Append(attStartTime);
                 attStartTime.InnerText = _traces[i].StartTime.ToString(CultureInfo.InvariantCulture);
 
                 XmlAttribute attEndTime = doc.CreateAttribute("EndTime");
-                elCon.Attributes.Append(attEndTime);
+                elTrace.Attributes.Append(attEndTime);
                 attEndTime.InnerText = _traces[i].EndTime.ToString(CultureInfo.InvariantCulture);
 
                 XmlAttribute attLogFileName = doc.CreateAttribute("LogFileName");
-                elCon.Attributes.Append(attLogFileName);
+                elTrace.Attributes.Append(attLogFileName);
                 attLogFileName.InnerText = _traces[i].LogFileName;
                 
             }
@@ -417,6 +417,11 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
             }
             // An unknown ID gives an empty TraceProperties rather than null.
             return new TraceProperties();
+        }
+
+        public virtual TraceProperties GetTraceProperties(ITrace trace)
+        {
+            throw new Exception("The method or operation is not implemented.");
         }
 
 

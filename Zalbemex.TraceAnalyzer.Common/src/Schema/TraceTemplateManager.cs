@@ -43,9 +43,9 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
             return !string.IsNullOrEmpty(_columns.Find(str => string.Compare(str, colName, true) == 0));
         }
 
-        public bool HasEvent(string colName)
+        public bool HasEvent(string eventName)
         {
-            return !string.IsNullOrEmpty(_events.Find(str => string.Compare(str, colName, true) == 0));
+            return !string.IsNullOrEmpty(_events.Find(str => string.Compare(str, eventName, true) == 0));
         }
 
 

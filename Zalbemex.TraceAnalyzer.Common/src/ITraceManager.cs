@@ -42,12 +42,4 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
     {
         ITraceManager CreateTraceManager(RecentConnection serverConn);
     }
-
-    public partial class TraceManagerBase
-    {
-        public virtual TraceProperties GetTraceProperties(ITrace trace)
-        {
-            throw new Exception("The method or operation is not implemented.");
-        }
-    }
 }

@@ -31,7 +31,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
 
             
             StringBuilder sbCommandText = new StringBuilder();
-            StringBuilder sbParamPlacholders = new StringBuilder();
+            StringBuilder sbParamPlaceholders = new StringBuilder();
 
             sbCommandText.Append("INSERT ");
             string owner = "dbo";
@@ -50,7 +50,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
                 if (colName != "RowNumber")
                 {
                     sbCommandText.Append("[" + colName + "]");
-                    sbParamPlacholders.Append("@" + colName);
+                    sbParamPlaceholders.Append("@" + colName);
 
                     SqlParameter param = new SqlParameter("@" + colName, (SqlDbType)colDef.SqlType);
                     param.SourceVersion = DataRowVersion.Current;
@@ -64,7 +64,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
                     if (columns.FindIndex(i + 1, c => c != "RowNumber") > -1)
                     {
                         sbCommandText.Append(", ");
-                        sbParamPlacholders.Append(", ");
+                        sbParamPlaceholders.Append(", ");
                     }
 
                     dataTableForInsert.Columns.Add(colName, colDef.DataType);
@@ -76,13 +76,13 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
             // into that column.
             if (columns.IndexOf("BinaryData") == -1)
             {
-                if (sbParamPlacholders.Length > 0)
+                if (sbParamPlaceholders.Length > 0)
                 {
                     sbCommandText.Append(", ");
-                    sbParamPlacholders.Append(", ");
+                    sbParamPlaceholders.Append(", ");
                 }
                 sbCommandText.Append("[BinaryData]");
-                sbParamPlacholders.Append("@BinaryData");
+                sbParamPlaceholders.Append("@BinaryData");
 
                 SqlParameter paramBinary = new SqlParameter("@BinaryData", SqlDbType.Binary);
                 paramBinary.SourceVersion = DataRowVersion.Current;
@@ -93,7 +93,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
 
 
             sbCommandText.Append(") VALUES (");
-            sbCommandText.Append(sbParamPlacholders.ToString());
+            sbCommandText.Append(sbParamPlaceholders.ToString());
             sbCommandText.Append(")");
 
 
@@ -116,37 +116,37 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Tools
             if (data.Columns.IndexOf("EventClass") > -1)
                 rowStartTrace["EventClass"] = trcStartEventClass;
 
-            System.IO.Stream st = null;
+            System.IO.Stream stream = null;
             if(schema is SqlAnalysisServicesTraceSchema)
-                st = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.TraceAnalyzer.ssastrcheader.bin");
+                stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.TraceAnalyzer.ssastrcheader.bin");
             else if(schema is SqlServerTraceSchema )
-                st = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.TraceAnalyzer.dbtrcheader.bin");
+                stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.TraceAnalyzer.dbtrcheader.bin");
            
           
-            byte[] BinHeader = new byte[st.Length];
-            st.Read(BinHeader, 0, (int)st.Length);
-            st.Close();
+            byte[] binHeader = new byte[stream.Length];
+            stream.Read(binHeader, 0, (int)stream.Length);
+            stream.Close();
 
             //Replace new Server 
             //First 391 bytes is the SQL metadata header of SQLServer
-            if (BinHeader.Length > 390)
+            if (binHeader.Length > 390)
             {
                 // Byte 390 is set to 9 for SqlServer2005, 10 for SqlServer2008 and 8 for any other
                 // version.
                 if (traceVersion == SqlTraceVersion.SqlServer2005)
-                    BinHeader[390] = Convert.ToByte(9);
+                    binHeader[390] = Convert.ToByte(9);
                 else if (traceVersion == SqlTraceVersion.SqlServer2008)
-                    BinHeader[390] = Convert.ToByte(10);
+                    binHeader[390] = Convert.ToByte(10);
                 else
-                    BinHeader[390] = Convert.ToByte(8);
+                    binHeader[390] = Convert.ToByte(8);
             }
             // The header is handled as UTF-16 text, so the SERVERNAME placeholder must be stored
             // in UTF-16 for the replace to find it.
-            string tmpHdrStr = System.Text.Encoding.Unicode.GetString(BinHeader);
-            tmpHdrStr = tmpHdrStr.Replace("SERVERNAME", tracingServerName);
-            BinHeader = System.Text.Encoding.Unicode.GetBytes(tmpHdrStr);
+            string headerText = System.Text.Encoding.Unicode.GetString(binHeader);
+            headerText = headerText.Replace("SERVERNAME", tracingServerName);
+            binHeader = System.Text.Encoding.Unicode.GetBytes(headerText);
 
-            rowStartTrace["BinaryData"] = BinHeader;
+            rowStartTrace["BinaryData"] = binHeader;
 
             return rowStartTrace;
         }
