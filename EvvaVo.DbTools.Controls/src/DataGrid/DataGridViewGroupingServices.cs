@@ -33,8 +33,8 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 					repeat = false;
 					if(rowIndex == dataGrid.Rows.Count)
 						break;
-					ICellWithButton addButton = dataGrid.Rows[rowIndex].Cells[0] as ICellWithButton;
-					if(addButton.ExpandMark == CellExpandMark.None)
+					ICellWithButton nextCell = dataGrid.Rows[rowIndex].Cells[0] as ICellWithButton;
+					if(nextCell.ExpandMark == CellExpandMark.None)
 					{
 						// After RemoveAt the next row moves into rowIndex, so the index is not
 						// advanced.

@@ -63,9 +63,7 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 
 				if((e.PaintParts & DataGridViewPaintParts.ContentBackground) == DataGridViewPaintParts.ContentBackground)
 				{
-					Rectangle rect = new Rectangle();
-					Rectangle cellBounds = e.CellBounds;
-					rect = new Rectangle(cellBounds.Location, e.CellBounds.Size);
+					Rectangle rect = e.CellBounds;
 					rect.Width -= 2;
 					rect.Height -= 1;
 
@@ -78,8 +76,7 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 						value = Math.Min(value, maxValue);
 					}
 
-					double fullValue = 0;
-					fullValue = maxValue;
+					double fullValue = maxValue;
 
 					if(value !=0 && fullValue!=0 && fullValue >= value)
 					{
@@ -94,8 +91,7 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 							rect.Width = width;
 
 							// gradient
-							Rectangle cb = e.CellBounds;
-							Rectangle gradientBounds = new Rectangle(cb.Location, e.CellBounds.Size);
+							Rectangle gradientBounds = e.CellBounds;
 							// The gradient bounds are one pixel wider on each side than the bar,
 							// so its end colours fall just outside the filled area.
 							gradientBounds.Width = width+2;

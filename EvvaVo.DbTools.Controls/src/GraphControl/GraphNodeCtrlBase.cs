@@ -62,8 +62,8 @@ namespace EvvaVo.DbTools.Controls.GraphControl
         private void GraphNodeCtrlBase_MouseDown(object sender, MouseEventArgs e)
         {
             _dragging = true;
-            Point po = this.PointToScreen(e.Location);
-            Point parentPos = this.Parent.PointToClient(po);
+            Point screenPoint = this.PointToScreen(e.Location);
+            Point parentPos = this.Parent.PointToClient(screenPoint);
             _startDraggingMousePosition = parentPos;
             _startControlPos = this.Location;
             // The parent chain is panelDraw, then the SplitContainer panel, then the
@@ -85,8 +85,8 @@ namespace EvvaVo.DbTools.Controls.GraphControl
                 return;
             if (_dragging && e.Button == MouseButtons.Left)
             {
-                Point po = this.PointToScreen(e.Location);
-                Point parentPos = this.Parent.PointToClient(po);
+                Point screenPoint = this.PointToScreen(e.Location);
+                Point parentPos = this.Parent.PointToClient(screenPoint);
                 int difX = parentPos.X - _startDraggingMousePosition.X;
                 int difY = parentPos.Y - _startDraggingMousePosition.Y;
                 // Start (50,40) with the mouse moved (+12,-5) gives (62,35).
@@ -121,8 +121,8 @@ namespace EvvaVo.DbTools.Controls.GraphControl
                 // Keeps Node.Location at the control centre, matching RefreshData. Integer
                 // division means a width of 39 adds 19.
                 _node.Location = new PointF(
-                (float)(this.Location.X + this.Width / 2),
-                (float)(this.Location.Y + this.Height / 2));
+                this.Location.X + this.Width / 2,
+                this.Location.Y + this.Height / 2);
 
                 if (this.Parent != null)
                 {

@@ -10,8 +10,8 @@ namespace EvvaVo.DbTools.Controls.DataGrid
     {
 	#region Attributes
 	private string _buttonText = string.Empty;
-	private string _buttonTT = string.Empty;
-	private string _defaultTT = string.Empty;
+	private string _buttonToolTip = string.Empty;
+	private string _defaultToolTip = string.Empty;
 	private bool _showButton = true;
 	private ButtonState _buttonState = ButtonState.Normal;
 
@@ -89,8 +89,8 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 	}
 	public string ButtonToolTip
 	{
-		get{return _buttonTT;}
-		set{_buttonTT = value;}
+		get{return _buttonToolTip;}
+		set{_buttonToolTip = value;}
 	}
 	public Image ButtonImage
 	{
@@ -187,7 +187,7 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 			
 			if(_showButton)
 			{
-				// buttonnRect is the rect used to paint the button border
+				// buttonRect is the rect used to paint the button border
 				Rectangle buttonRect = new Rectangle(cellBounds.Right - this.Column.ButtonWidth - 2,
 									cellBounds.Y,
 									this.Column.ButtonWidth + 2,
@@ -397,7 +397,7 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 
 		if (e.Button == MouseButtons.Left && this.PointInsideButton(e.Location))
         {
-            this.ToolTipText = this._buttonTT;
+            this.ToolTipText = this._buttonToolTip;
         }	
 		
 	}
@@ -459,8 +459,8 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 			}
 			// The cell's usual tooltip is saved so that mouse leave can restore it after the
 			// button tooltip was shown.
-			this._defaultTT = this.ToolTipText;
-			this.ToolTipText = this._buttonTT;			
+			this._defaultToolTip = this.ToolTipText;
+			this.ToolTipText = this._buttonToolTip;			
 		}
 	}
 
@@ -479,7 +479,7 @@ namespace EvvaVo.DbTools.Controls.DataGrid
 			{
 				UpdateButtonState(ButtonState.Normal , rowIndex);
 			}
-			this.ToolTipText = this._defaultTT;
+			this.ToolTipText = this._defaultToolTip;
 		}
 	}
 

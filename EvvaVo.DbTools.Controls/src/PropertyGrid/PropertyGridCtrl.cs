@@ -77,13 +77,13 @@ namespace EvvaVo.DbTools.Controls.PropertyGrid {
         {
           bool found = false ;
 
-          for (int iii = 0 ; iii < comboBox1.Items.Count ; iii++)
+          for (int i = 0 ; i < comboBox1.Items.Count ; i++)
           {
             // Compares by reference, so an equal but distinct object is not matched and gets added
             // as a new entry.
-            if (comboBox1.Items[iii] == value)
+            if (comboBox1.Items[i] == value)
             {
-              comboBox1.SelectedIndex = iii;
+              comboBox1.SelectedIndex = i;
               propertyGrid1.SelectedObject = value;
               found = true;
               break;

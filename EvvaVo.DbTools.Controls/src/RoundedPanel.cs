@@ -60,9 +60,6 @@ namespace EvvaVo.DbTools.Controls
             g.FillRectangle(fillBrush, fillRect);
 
             g.FillEllipse(fillBrush, arcLeft);
-
-            Rectangle bottomRightArc = arcRight;
-            bottomRightArc.X -= arcLength;
             g.FillEllipse(fillBrush, arcRight);
             fillBrush.Dispose();
 

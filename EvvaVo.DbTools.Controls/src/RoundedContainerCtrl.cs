@@ -37,12 +37,12 @@ namespace EvvaVo.DbTools.Controls
       int nPos_x = 3;
       int nPos_y = 1;
 
-      GraphicsPath PathRegion, PathUpperburred;
-      GraphicsPath PathLowerburred, PathShadow;
+      GraphicsPath PathRegion, PathUpperHalf;
+      GraphicsPath PathLowerHalf, PathShadow;
 
       PathRegion = new GraphicsPath();
-      PathUpperburred = new GraphicsPath();
-      PathLowerburred = new GraphicsPath();
+      PathUpperHalf = new GraphicsPath();
+      PathLowerHalf = new GraphicsPath();
       PathShadow = new GraphicsPath();
 
       // 绘制图像外边缘
@@ -66,26 +66,26 @@ namespace EvvaVo.DbTools.Controls
       PathShadow.Transform(matrix);
 
       // 绘制上部图像边缘
-      PathUpperburred.AddArc(new Rectangle(nPos_x, nPos_y, nRadius * 2, nRadius * 2), 180, 90);
-      PathUpperburred.AddLine(nPos_x + nRadius, nPos_y, nWidth - nRadius, nPos_y);
-      PathUpperburred.AddArc(new Rectangle(nWidth - nRadius * 2, nPos_y, nRadius * 2, nRadius * 2), 270, 90);
+      PathUpperHalf.AddArc(new Rectangle(nPos_x, nPos_y, nRadius * 2, nRadius * 2), 180, 90);
+      PathUpperHalf.AddLine(nPos_x + nRadius, nPos_y, nWidth - nRadius, nPos_y);
+      PathUpperHalf.AddArc(new Rectangle(nWidth - nRadius * 2, nPos_y, nRadius * 2, nRadius * 2), 270, 90);
 
       // The upper half runs down to nHeight/2+2 and the lower half starts at nHeight/2-2, so the
       // halves overlap by 4 px and leave no seam (207 and 203 for nHeight 410).
-      PathUpperburred.AddLine(nWidth, nRadius + nPos_y, nWidth, nHeight / 2 + 2);
-      PathUpperburred.AddLine(nWidth, nHeight / 2 + 2, nPos_x, nHeight / 2 + 2);
+      PathUpperHalf.AddLine(nWidth, nRadius + nPos_y, nWidth, nHeight / 2 + 2);
+      PathUpperHalf.AddLine(nWidth, nHeight / 2 + 2, nPos_x, nHeight / 2 + 2);
 
-      PathUpperburred.AddLine(nPos_x, nHeight / 2 + 2, nPos_x, nRadius);
+      PathUpperHalf.AddLine(nPos_x, nHeight / 2 + 2, nPos_x, nRadius);
       // 绘制下部图像边缘
-      PathLowerburred.AddLine(nPos_x, nHeight / 2 - 2, nWidth, nHeight / 2 - 2);
-      PathLowerburred.AddLine(nWidth, nHeight / 2 - 2, nWidth, nHeight - nRadius);
+      PathLowerHalf.AddLine(nPos_x, nHeight / 2 - 2, nWidth, nHeight / 2 - 2);
+      PathLowerHalf.AddLine(nWidth, nHeight / 2 - 2, nWidth, nHeight - nRadius);
 
-      PathLowerburred.AddArc(new Rectangle(nWidth - nRadius * 2, nHeight - nRadius * 2, nRadius * 2, nRadius * 2), 0, 90);
+      PathLowerHalf.AddArc(new Rectangle(nWidth - nRadius * 2, nHeight - nRadius * 2, nRadius * 2, nRadius * 2), 0, 90);
 
-      PathLowerburred.AddLine(nWidth - nRadius, nHeight, nRadius, nHeight);
-      PathLowerburred.AddArc(new Rectangle(nPos_x, nHeight - nRadius * 2, nRadius * 2, nRadius * 2), 90, 90);
+      PathLowerHalf.AddLine(nWidth - nRadius, nHeight, nRadius, nHeight);
+      PathLowerHalf.AddArc(new Rectangle(nPos_x, nHeight - nRadius * 2, nRadius * 2, nRadius * 2), 90, 90);
 
-      PathLowerburred.AddLine(nPos_x, nHeight - nRadius, nPos_x, nHeight / 2 - 2);
+      PathLowerHalf.AddLine(nPos_x, nHeight - nRadius, nPos_x, nHeight / 2 - 2);
 
       e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 
@@ -93,24 +93,24 @@ namespace EvvaVo.DbTools.Controls
       LinearGradientBrush gradientRoundedRegionBackBrush = new LinearGradientBrush(new Rectangle(0, 0, this.ClientRectangle.Width, this.ClientRectangle.Height / 2 + 3), _regionBackColor, _regionBackColorGradientEnd, LinearGradientMode.Vertical);
       // Its colours are the reverse of the upper brush, so both halves shade toward the end colour
       // at the midline.
-      LinearGradientBrush gradientLowerRegintBackBrush = new LinearGradientBrush(new Rectangle(0, nHeight / 2 - 3, this.ClientRectangle.Width, this.ClientRectangle.Height / 2 + 3), _regionBackColorGradientEnd, _regionBackColor, LinearGradientMode.Vertical);
+      LinearGradientBrush gradientLowerRegionBackBrush = new LinearGradientBrush(new Rectangle(0, nHeight / 2 - 3, this.ClientRectangle.Width, this.ClientRectangle.Height / 2 + 3), _regionBackColorGradientEnd, _regionBackColor, LinearGradientMode.Vertical);
       // Shadow first, then the two halves, then the border, so each layer paints over the one
       // before.
       e.Graphics.FillPath(Brushes.LightGray, PathShadow);
 
-      e.Graphics.FillPath(gradientRoundedRegionBackBrush, PathUpperburred);
-      e.Graphics.FillPath(gradientLowerRegintBackBrush, PathLowerburred);
+      e.Graphics.FillPath(gradientRoundedRegionBackBrush, PathUpperHalf);
+      e.Graphics.FillPath(gradientLowerRegionBackBrush, PathLowerHalf);
       Pen borderPen = new Pen(_borderColor);
       e.Graphics.DrawPath(borderPen, PathRegion);
 
       borderPen.Dispose();
       gradientRegionBackBrush.Dispose();
       gradientRoundedRegionBackBrush.Dispose();
-      gradientLowerRegintBackBrush.Dispose();
+      gradientLowerRegionBackBrush.Dispose();
       matrix.Dispose();
       PathRegion.Dispose();
-      PathUpperburred.Dispose();
-      PathLowerburred.Dispose();
+      PathUpperHalf.Dispose();
+      PathLowerHalf.Dispose();
       PathShadow.Dispose();
     }
 
