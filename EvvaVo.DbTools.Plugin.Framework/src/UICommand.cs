@@ -35,16 +35,15 @@ namespace EvvaVo.DbTools.Plugin.Framework
         /// <param name="image">The image.</param>
         public UICommand(string menuPath, string toolbarText, Image image)
         {
-            Random r = _random;
             _menuPath = menuPath;
             _toolbarText = toolbarText;
             _image = image;
             // Random is not thread-safe, so commands built on different threads take turns drawing
             // from the shared instance.
-            lock (r)
+            lock (_random)
             {
                 // Next(16384) returns 0 to 16383, so IDs run from "CMD0" to "CMD16383".
-                _id = "CMD" + r.Next(16384).ToString();
+                _id = "CMD" + _random.Next(16384).ToString();
             }
         }
         #endregion

@@ -10,7 +10,7 @@ namespace EvvaVo.DbTools.Plugin.Framework
     /// </summary>
     public sealed class PluginRegistrar
     {
-        PluginLoader _watcher;
+        PluginLoader _loader;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="PluginRegistrar"/> class.
@@ -22,7 +22,7 @@ namespace EvvaVo.DbTools.Plugin.Framework
 
         private void StubLoad(string assembliesPattern)
         {
-            _watcher = new PluginLoader(assembliesPattern);
+            _loader = new PluginLoader(assembliesPattern);
         }
     }
 
@@ -71,7 +71,6 @@ namespace EvvaVo.DbTools.Plugin.Framework
                 // Any failure to load the assembly or list its types skips it silently, so
                 // non-plugin DLLs matching the pattern are ignored.
                 pluginAssembly = Assembly.LoadFrom(Path.Combine(_currentPath, pluginName));
-                byte[] Key = pluginAssembly.GetName().GetPublicKey();
                 types = pluginAssembly.GetExportedTypes();
             }
             catch
