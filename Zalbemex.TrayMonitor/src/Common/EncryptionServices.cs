@@ -6,13 +6,13 @@ namespace Zalbemex.Common
 {    
     internal class EncryptionServices
     {
-        static private byte[] PublicKey = new byte[32];
+        static private byte[] Key = new byte[32];
         static private byte[] IV = new byte[16];
 
         internal static byte[] Encrypt(byte[] data)
         {
             RijndaelManaged crypto = new RijndaelManaged();
-            ICryptoTransform cipher = crypto.CreateEncryptor(PublicKey, IV);
+            ICryptoTransform cipher = crypto.CreateEncryptor(Key, IV);
             return cipher.TransformFinalBlock(data, 0, data.Length);
         }
 
@@ -45,7 +45,7 @@ namespace Zalbemex.Common
         internal static byte[] Decrypt(byte[] data)
         {
             RijndaelManaged crypto = new RijndaelManaged();
-            ICryptoTransform cipher = crypto.CreateDecryptor(PublicKey, IV);
+            ICryptoTransform cipher = crypto.CreateDecryptor(Key, IV);
 
             return cipher.TransformFinalBlock(data, 0, data.Length);
 
@@ -59,17 +59,17 @@ namespace Zalbemex.Common
 
         internal static string DecryptText(string data)
         {
-            byte[] rawdata = new byte[data.Length * 2];
-            Buffer.BlockCopy(data.ToCharArray(), 0, rawdata, 0, rawdata.Length);
-            byte[] cipher = Decrypt( rawdata );
+            byte[] cipher = new byte[data.Length * 2];
+            Buffer.BlockCopy(data.ToCharArray(), 0, cipher, 0, cipher.Length);
+            byte[] rawData = Decrypt( cipher );
 
-            return System.Text.Encoding.Unicode.GetString(cipher );
+            return System.Text.Encoding.Unicode.GetString(rawData );
         }
 
         internal static string DecryptTextFromBase64(string data)
         {
-            byte[] rawdata = Decrypt(Convert.FromBase64String(data));
-            return System.Text.Encoding.Unicode.GetString(rawdata);
+            byte[] rawData = Decrypt(Convert.FromBase64String(data));
+            return System.Text.Encoding.Unicode.GetString(rawData);
         }
     }
 }

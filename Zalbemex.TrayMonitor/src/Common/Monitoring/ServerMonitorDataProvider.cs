@@ -144,39 +144,39 @@ namespace Zalbemex.Common.Monitoring
         
     internal class ServerMonitorDataProvider
     {
-        static private RegistryStorageManager _man;
+        static private RegistryStorageManager _storageManager;
         public static string _regPath;
 
         static ServerMonitorDataProvider()
         {         
-            _man = new RegistryStorageManager();
+            _storageManager = new RegistryStorageManager();
             _regPath = Const.CommonRegPathDBA + "\\Monitor";
-            _man.RecentItemType = typeof(ServerMonitorData);
+            _storageManager.RecentItemType = typeof(ServerMonitorData);
         
         }
 
         public static ServerMonitorData GetServerMonitorData(string serverName)
         {
-            _man.Load(_regPath);
+            _storageManager.Load(_regPath);
 
-            for (int i = 0; i < _man.Items.Count; i++)
+            for (int i = 0; i < _storageManager.Items.Count; i++)
             {
-                ServerMonitorData s = _man.Items[i] as ServerMonitorData;
-                if (s != null && string.Compare(s.ServerName, serverName, true) == 0)
+                ServerMonitorData item = _storageManager.Items[i] as ServerMonitorData;
+                if (item != null && string.Compare(item.ServerName, serverName, true) == 0)
                 {
-                    return s;
+                    return item;
                 }
             }
 
             ServerMonitorData newServer = new ServerMonitorData();
             newServer.ServerName = serverName;
-            _man.Items.Add(newServer);
+            _storageManager.Items.Add(newServer);
             return newServer;
         }
 
         public static void Save()
         {
-            _man.Save(_regPath);
+            _storageManager.Save(_regPath);
         }
         
 

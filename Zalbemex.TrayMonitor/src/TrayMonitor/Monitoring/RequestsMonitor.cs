@@ -71,9 +71,9 @@ namespace Zalbemex.TrayMonitor.Monitoring
 
                 // last activity
                 DateTime lastActivity = Zalbemex.DbTools.Common.Utils.MinTime;
-                object oLA = row["LastActivity"];
-                if (oLA != null && oLA != DBNull.Value)
-                    lastActivity = (DateTime)oLA;
+                object lastActivityValue = row["LastActivity"];
+                if (lastActivityValue != null && lastActivityValue != DBNull.Value)
+                    lastActivity = (DateTime)lastActivityValue;
 
                 // status
                 if (lastActivity > data.LastRequestsMonitoringServerTime.AddSeconds(1))
@@ -105,19 +105,19 @@ namespace Zalbemex.TrayMonitor.Monitoring
             foreach (KeyValuePair<string, Dictionary<string, int>> kvp in statuses)
             {
                 string serverName = kvp.Key;
-                Dictionary<string,int>.Enumerator cntrEnum = kvp.Value.GetEnumerator();
+                Dictionary<string,int>.Enumerator countEnum = kvp.Value.GetEnumerator();
                 int totalCount = 0;
                 string countByStatus = string.Empty;
                 // Dictionary order decides the order of statuses. Counts New=2 and Done=1 give
                 // "Total: 3; New: 2, Done: 1".
-                while (cntrEnum.MoveNext())
+                while (countEnum.MoveNext())
                 {
-                    string statusName = cntrEnum.Current.Key;
-                    int cntr = cntrEnum.Current.Value;
-                    totalCount += cntr;
+                    string statusName = countEnum.Current.Key;
+                    int count = countEnum.Current.Value;
+                    totalCount += count;
                     if (!String.IsNullOrEmpty(countByStatus))
                         countByStatus += ", ";
-                    countByStatus += statusName + ": " + cntr.ToString();
+                    countByStatus += statusName + ": " + count.ToString();
                 }
 
                 RegisteredMonitors

@@ -70,7 +70,7 @@ namespace Zalbemex.TrayMonitor.Monitoring
         /// <summary>
         /// Registry manager
         /// </summary>
-        private RegistryStorageManager _man = new RegistryStorageManager();
+        private RegistryStorageManager _storageManager = new RegistryStorageManager();
 
         /// <summary>
         /// Name of the monitor
@@ -101,28 +101,28 @@ namespace Zalbemex.TrayMonitor.Monitoring
             // RefreshData skips the per-server checks entirely.
             if (!String.IsNullOrEmpty(scriptResourceName))
             {
-                Stream str = Assembly.GetExecutingAssembly().GetManifestResourceStream(scriptResourceName);
-                if (str != null)
+                Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(scriptResourceName);
+                if (stream != null)
                 {
-                    StreamReader rdr = new StreamReader(str, Encoding.UTF8);
-                    string sLine = string.Empty;
-                    string s = string.Empty;
+                    StreamReader reader = new StreamReader(stream, Encoding.UTF8);
+                    string text = string.Empty;
+                    string line = string.Empty;
 
                     // Each line gets a newline in front of it, so the script text begins with a
                     // newline and has no trailing one. Two lines "a" and "b" give
                     // NewLine+"a"+NewLine+"b".
-                    while ((s = rdr.ReadLine()) != null)
-                        sLine += Environment.NewLine + s;
+                    while ((line = reader.ReadLine()) != null)
+                        text += Environment.NewLine + line;
 
-                    _script = sLine;
+                    _script = text;
 
-                    rdr.Close();
-                    str.Close();
+                    reader.Close();
+                    stream.Close();
                 }
             }
             // The storage manager has to know the item type before Load, so that the items it
             // loads can be cast to RecentConnection.
-            _man.RecentItemType = typeof(RecentConnection);
+            _storageManager.RecentItemType = typeof(RecentConnection);
         }
 
         /// <summary>
@@ -181,15 +181,15 @@ namespace Zalbemex.TrayMonitor.Monitoring
             // An item that is not a RecentConnection is added as null.
             if (!string.IsNullOrEmpty(_regPath))
             {
-                _man.Load(_regPath);
+                _storageManager.Load(_regPath);
                 _servers.Clear();
-                for (int i = 0; i < _man.Items.Count; i++)
-                    _servers.Add(_man.Items[i] as RecentConnection);
+                for (int i = 0; i < _storageManager.Items.Count; i++)
+                    _servers.Add(_storageManager.Items[i] as RecentConnection);
             }
             // checking servers
             if (!String.IsNullOrEmpty(_script))
             {
-                SqlServerServices _services = new SqlServerServices();
+                SqlServerServices services = new SqlServerServices();
                 for (int i = 0; i < _servers.Count; i++)
                 {
                     RecentConnection conn = _servers[i];
@@ -206,9 +206,9 @@ namespace Zalbemex.TrayMonitor.Monitoring
                         // thrown, so one failing server does not stop the checks on the rest.
                         try 
                         {
-                            string sql = _services.PrepareScript(conn, _script, _scriptNamespace);
+                            string sql = services.PrepareScript(conn, _script, _scriptNamespace);
                             sql = FormatSql(sql, ServerMonitorDataProvider.GetServerMonitorData(conn.ServerName));
-                            countObject = _services.ExecuteScalar(conn, sql);
+                            countObject = services.ExecuteScalar(conn, sql);
                         }
                         catch (Exception ex)
                         {

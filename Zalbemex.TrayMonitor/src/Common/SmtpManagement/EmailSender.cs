@@ -7,7 +7,7 @@ namespace Zalbemex.Common.SmtpManagement
     public class EmailSender
     {
 
-        public static void SendHTMLmail(string host, string username, string password, string displayName, string recipients, string subj, string htmlBody)
+        public static void SendHTMLmail(string host, string username, string password, string displayName, string recipients, string subject, string htmlBody)
         {
             if (string.IsNullOrEmpty(displayName))
             {
@@ -33,7 +33,7 @@ namespace Zalbemex.Common.SmtpManagement
                 msg.To.Add(to[i]);
             }
 
-            msg.Subject = subj;
+            msg.Subject = subject;
             msg.Body = htmlBody;
 
             try

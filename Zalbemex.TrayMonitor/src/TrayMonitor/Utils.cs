@@ -19,19 +19,19 @@ namespace Zalbemex.TrayMonitor
         /// </summary>
         public static string GetResourceAsText(string resourceName)
         {
-            Stream str = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
-            if (str != null)
+            Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+            if (stream != null)
             {
-                StreamReader rdr = new StreamReader(str, Encoding.UTF8);
-                string sLine = string.Empty;
-                string s = string.Empty;
+                StreamReader reader = new StreamReader(stream, Encoding.UTF8);
+                string text = string.Empty;
+                string line = string.Empty;
 
-                while ((s = rdr.ReadLine()) != null)
-                    sLine += Environment.NewLine + s;
-                rdr.Close();
-                str.Close();
+                while ((line = reader.ReadLine()) != null)
+                    text += Environment.NewLine + line;
+                reader.Close();
+                stream.Close();
                 
-                return sLine;
+                return text;
             }
             return string.Empty;
         }
@@ -45,16 +45,16 @@ namespace Zalbemex.TrayMonitor
             try
             {
                 string executablePath = Application.ExecutablePath;
-                System.IO.FileInfo f = new FileInfo(executablePath);
-                DirectoryInfo fd = f.Directory;
+                System.IO.FileInfo exeFile = new FileInfo(executablePath);
+                DirectoryInfo exeFolder = exeFile.Directory;
                 // The tool folder is looked for inside the parent of this executable's own folder,
                 // not beside the executable.
-                DirectoryInfo pd = fd.Parent;
-                DirectoryInfo[] qd = pd.GetDirectories("DeadlockDetector");
-                if (qd.Length > 0)
+                DirectoryInfo parentFolder = exeFolder.Parent;
+                DirectoryInfo[] toolFolders = parentFolder.GetDirectories("DeadlockDetector");
+                if (toolFolders.Length > 0)
                 {
-                    FileInfo tf = new FileInfo(Path.Combine(qd[0].FullName, "SqlToolsEnv.exe"));
-                    System.Diagnostics.Process.Start(tf.FullName);
+                    FileInfo toolFile = new FileInfo(Path.Combine(toolFolders[0].FullName, "SqlToolsEnv.exe"));
+                    System.Diagnostics.Process.Start(toolFile.FullName);
                 }
                 else
                 {
@@ -76,14 +76,14 @@ namespace Zalbemex.TrayMonitor
             try
             {
                 string executablePath = Application.ExecutablePath;
-                System.IO.FileInfo f = new FileInfo(executablePath);
-                DirectoryInfo fd = f.Directory;
-                DirectoryInfo pd = fd.Parent;
-                DirectoryInfo[] qd = pd.GetDirectories("HeartBeat");
-                if (qd.Length > 0)
+                System.IO.FileInfo exeFile = new FileInfo(executablePath);
+                DirectoryInfo exeFolder = exeFile.Directory;
+                DirectoryInfo parentFolder = exeFolder.Parent;
+                DirectoryInfo[] toolFolders = parentFolder.GetDirectories("HeartBeat");
+                if (toolFolders.Length > 0)
                 {
-                    FileInfo tf = new FileInfo(Path.Combine(qd[0].FullName, "SqlToolsEnv.exe"));
-                    System.Diagnostics.Process.Start(tf.FullName);
+                    FileInfo toolFile = new FileInfo(Path.Combine(toolFolders[0].FullName, "SqlToolsEnv.exe"));
+                    System.Diagnostics.Process.Start(toolFile.FullName);
                 }
                 else
                 {
@@ -105,14 +105,14 @@ namespace Zalbemex.TrayMonitor
             try
             {
                 string executablePath = Application.ExecutablePath;
-                System.IO.FileInfo f = new FileInfo(executablePath);
-                DirectoryInfo fd = f.Directory;
-                DirectoryInfo pd = fd.Parent;
-                DirectoryInfo[] qd = pd.GetDirectories("EvvaVo Accelerator");
-                if (qd.Length > 0)
+                System.IO.FileInfo exeFile = new FileInfo(executablePath);
+                DirectoryInfo exeFolder = exeFile.Directory;
+                DirectoryInfo parentFolder = exeFolder.Parent;
+                DirectoryInfo[] toolFolders = parentFolder.GetDirectories("EvvaVo Accelerator");
+                if (toolFolders.Length > 0)
                 {
-                    FileInfo tf = new FileInfo(Path.Combine(qd[0].FullName, "EvvaVoUI.exe"));
-                    System.Diagnostics.Process.Start(tf.FullName);
+                    FileInfo toolFile = new FileInfo(Path.Combine(toolFolders[0].FullName, "EvvaVoUI.exe"));
+                    System.Diagnostics.Process.Start(toolFile.FullName);
                 }
                 else
                 {
@@ -141,17 +141,17 @@ namespace Zalbemex.TrayMonitor
             try
             {
                 string executablePath = Application.ExecutablePath;
-                System.IO.FileInfo f = new FileInfo(executablePath);
-                DirectoryInfo fd = f.Directory;
-                DirectoryInfo pd = fd.Parent;
-                DirectoryInfo[] qd = pd.GetDirectories("EvvaVo Accelerator");
-                if (qd.Length > 0)
+                System.IO.FileInfo exeFile = new FileInfo(executablePath);
+                DirectoryInfo exeFolder = exeFile.Directory;
+                DirectoryInfo parentFolder = exeFolder.Parent;
+                DirectoryInfo[] toolFolders = parentFolder.GetDirectories("EvvaVo Accelerator");
+                if (toolFolders.Length > 0)
                 {
-                    FileInfo tf = new FileInfo(Path.Combine(qd[0].FullName, "EvvaVoUI.exe"));
+                    FileInfo toolFile = new FileInfo(Path.Combine(toolFolders[0].FullName, "EvvaVoUI.exe"));
                     // The report process runs on a background, lowest-priority thread so that the
                     // UI never waits for it. Being a background thread, it does not keep the
                     // application alive at exit.
-                    System.Threading.Thread waitingThread = new System.Threading.Thread(delegate() { WaitForProcessOutput(tf.FullName, notifyStatus); });
+                    System.Threading.Thread waitingThread = new System.Threading.Thread(delegate() { WaitForProcessOutput(toolFile.FullName, notifyStatus); });
                     waitingThread.IsBackground = true;
                     waitingThread.Priority = System.Threading.ThreadPriority.Lowest;
                     waitingThread.Start();
