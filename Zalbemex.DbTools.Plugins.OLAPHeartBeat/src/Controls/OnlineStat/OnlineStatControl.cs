@@ -76,26 +76,26 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
             Dictionary<int, Circle3D> spidToProcesses = new Dictionary<int,Circle3D>();
 
             // build the sessions data table, using data now available...
-            DataTable ConnectionsDataTable = Plugin.Connections;
-            DataTable SessionsDataTable = Plugin.Sessions;
-            DataTable LocksDataTable = Plugin.Locks;
+            DataTable connectionsTable = Plugin.Connections;
+            DataTable sessionsTable = Plugin.Sessions;
+            DataTable locksTable = Plugin.Locks;
             Random rand = new Random();
 
-            if (SessionsDataTable != null)
+            if (sessionsTable != null)
             {
                 // Find all processes which are not our own process
-                foreach (DataRow Row in SessionsDataTable.Rows)
+                foreach (DataRow row in sessionsTable.Rows)
                 {
-                    int spid = Convert.ToInt32(Row["SESSION_SPID"]);
-                    int connectionId = Convert.ToInt32(Row["SESSION_CONNECTION_ID"]);
+                    int spid = Convert.ToInt32(row["SESSION_SPID"]);
+                    int connectionId = Convert.ToInt32(row["SESSION_CONNECTION_ID"]);
 
                     bool bProcess = true;
-                    for (int subloop = 0; subloop < ConnectionsDataTable.Rows.Count; subloop++)
+                    for (int subloop = 0; subloop < connectionsTable.Rows.Count; subloop++)
                     {
-                        int nConnectionId = (int)ConnectionsDataTable.Rows[subloop]["CONNECTION_ID"];
+                        int nConnectionId = (int)connectionsTable.Rows[subloop]["CONNECTION_ID"];
                         if (nConnectionId == connectionId)
                         {
-                            string strHost = (string)ConnectionsDataTable.Rows[subloop]["CONNECTION_HOST_APPLICATION"];
+                            string strHost = (string)connectionsTable.Rows[subloop]["CONNECTION_HOST_APPLICATION"];
                             // Sessions whose connection host, trimmed, equals "OLAPHeartBeat"
                             // exactly (case-sensitive) are left out.
                             if (strHost.Trim() == "OLAPHeartBeat")
@@ -110,14 +110,14 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
                     {
                         string blockingObject = string.Empty;
 
-                        object elapsedTime = Row["SESSION_LAST_COMMAND_ELAPSED_TIME_MS"];
+                        object elapsedTime = row["SESSION_LAST_COMMAND_ELAPSED_TIME_MS"];
                         int isBlocked = 0;
-                        for (int subloop = 0; subloop < LocksDataTable.Rows.Count; subloop++)
+                        for (int subloop = 0; subloop < locksTable.Rows.Count; subloop++)
                         {
-                            if (Convert.ToInt32(LocksDataTable.Rows[subloop]["SPID"]) == spid)
+                            if (Convert.ToInt32(locksTable.Rows[subloop]["SPID"]) == spid)
                             {
                                 isBlocked = 1;
-                                blockingObject = Convert.ToString(LocksDataTable.Rows[subloop]["LOCK_OBJECT_ID"]);
+                                blockingObject = Convert.ToString(locksTable.Rows[subloop]["LOCK_OBJECT_ID"]);
                                 // Only the first matching lock row counts, so a session holding
                                 // several locks is linked by one object only.
                                 break;
@@ -147,7 +147,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat.Controls.OnlineStat
                         process.BlockedObjectId = blockingObject;
                         spidToProcesses[spid] = process;
                         process.AddData(cpu, phIo, waits, isBlocked, openTran);
-                        process.SetHintData(Row);
+                        process.SetHintData(row);
                     }
                 }
 
