@@ -115,8 +115,10 @@ namespace Tests
             agent.Tick();
             Assert.Single(agent.Points());
             agent.SetHistory(120);
+            // a load that ends while a modal dialog leaves the window disabled polls on;
             // Stop pressed while a load runs stops the polling
-            Assert.False(agent.StopWhileLoading());
+            Assert.True(agent.LoadEnds(false));
+            Assert.False(agent.LoadEnds(true));
             other.Disconnect();
             agent.Close();
         }

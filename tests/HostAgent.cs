@@ -293,13 +293,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// One tick whose load the Stop button interrupts; gives whether the timer runs once the
-        /// load has ended.
+        /// One tick whose load the Stop button interrupts, or that ends while the window is disabled
+        /// as a modal dialog leaves it; gives whether the timer runs once the load has ended.
         /// </summary>
-        public bool StopWhileLoading()
+        public bool LoadEnds(bool pressStop)
         {
             Window.GetType().GetMethod("timerGetOnlineStatistics_Tick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Window, new object[] { null, null });
-            Click("btnStop");
+            if (pressStop) Click("btnStop");
+            else Window.Enabled = false;
             Thread load = (Thread)Field(Window, "_thread");
             while (load.IsAlive)
             {
@@ -307,6 +308,7 @@ namespace Tests
                 Thread.Sleep(20);
             }
             Application.DoEvents();
+            Window.Enabled = true;
             return ((System.Windows.Forms.Timer)Field(Window, "timerGetOnlineStatistics")).Enabled;
         }
 

@@ -33,6 +33,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
 		private PluginPage _selectedPage;
 		private Plugin _plugin;
 		private bool _updating;
+		private bool _stopped;
         /// <summary>
         /// Static, so the remote desktop notice is shown at most once per process and not once per
         /// control.
@@ -355,7 +356,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                 // error does not stop the charts, unless Stop was pressed meanwhile. Over remote
                 // desktop the timer stays off and the next load comes only from the Refresh button.
                 if (!_remoteDesktop && IsHandleCreated)
-                    BeginInvoke(new MethodInvoker(delegate { timerGetOnlineStatistics.Enabled = btnStop.Enabled; }));
+                    BeginInvoke(new MethodInvoker(delegate { timerGetOnlineStatistics.Enabled = !_stopped; }));
             }
         }
 
@@ -534,7 +535,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
                 // Re-enabled in finally so polling resumes even if binding a chart throws, unless
                 // Stop was pressed during the load. On remote desktop it is never re-enabled,
                 // which is what makes refresh manual there.
-                if (!_remoteDesktop && btnStop.Enabled) timerGetOnlineStatistics.Enabled = true;
+                if (!_remoteDesktop && !_stopped) timerGetOnlineStatistics.Enabled = true;
             }
         }
 
@@ -577,6 +578,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
             timerGetOnlineStatistics.Enabled = false;
             btnHeartBeat.Enabled = true;
             btnStop.Enabled = false;
+            _stopped = true;
         }
 
         /// <summary>
@@ -588,6 +590,7 @@ namespace Zalbemex.DbTools.Plugins.OLAPHeartBeat
             _plugin.ResetOnlineStatistics();
             timerGetOnlineStatistics.Enabled = true;
             btnStop.Enabled = true;
+            _stopped = false;
         }
 
         private void toolStripLabel2_Click(object sender, EventArgs e)
